@@ -1,0 +1,258 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using JewelleryManager.Domain.Calculators;
+using JewelleryManager.Domain.Entities;
+using JewelleryManager.Domain.Enums;
+using JewelleryManager.Domain.Interfaces;
+using System.Collections.ObjectModel;
+
+namespace JewelleryManager.UI.ViewModels.OldMetal;
+
+public partial class OldMetalViewModel : ObservableObject
+{
+    private readonly IOldMetalPurchaseRepository _purchaseRepository;
+    private readonly ICustomerRepository _customerRepository;
+    private readonly IMetalRateRepository _metalRateRepository;
+    private readonly IStockLedgerRepository _stockLedgerRepository;
+
+    /// <summary>
+    /// IsListMode and IsEntryMode are always switched together so that exactly one is true.
+    /// </summary>
+    [ObservableProperty] private bool _isListMode = true;
+    [ObservableProperty] private bool _isEntryMode;
+    [ObservableProperty] private bool _isLoading;
+    [ObservableProperty] private string _statusMessage = string.Empty;
+    [ObservableProperty] private ObservableCollection<OldMetalPurchase> _purchases = [];
+    [ObservableProperty] private OldMetalPurchase? _selectedPurchase;
+    /// <summary>
+    /// The list opens on the last 30 days up to today.
+    /// </summary>
+    [ObservableProperty] private DateTime _filterFrom = DateTime.Today.AddDays(-30);
+    [ObservableProperty] private DateTime _filterTo = DateTime.Today;
+
+    // Entry fields
+    [ObservableProperty] private string _purchaseNumber = string.Empty;
+    [ObservableProperty] private DateTime _purchaseDate = DateTime.Today;
+    [ObservableProperty] private string _customerName = string.Empty;
+    [ObservableProperty] private long? _customerId;
+    [ObservableProperty] private string _customerSearch = string.Empty;
+    [ObservableProperty] private ObservableCollection<Customer> _customerSuggestions = [];
+    [ObservableProperty] private Metal _metal = Metal.Gold;
+    [ObservableProperty] private string _itemDescription = string.Empty;
+    [ObservableProperty] private decimal _grossWeight;
+    [ObservableProperty] private decimal _stoneWeight;
+    [ObservableProperty] private decimal _netWeight;
+    [ObservableProperty] private MetalPurity _purity = MetalPurity.Gold22k;
+    [ObservableProperty] private decimal _purityFactor;
+    [ObservableProperty] private decimal _fineWeight;
+    [ObservableProperty] private decimal _metalRate;
+    [ObservableProperty] private decimal _deductionPercent;
+    [ObservableProperty] private decimal _deductionAmount;
+    [ObservableProperty] private decimal _grossValue;
+    [ObservableProperty] private decimal _finalValue;
+    [ObservableProperty] private string _notes = string.Empty;
+
+    public IReadOnlyList<Metal> Metals { get; } = [Metal.Gold, Metal.Silver];
+    public IReadOnlyList<MetalPurity> GoldPurities { get; } = [MetalPurity.Gold24k, MetalPurity.Gold22k, MetalPurity.Gold18k, MetalPurity.Gold14k];
+    public IReadOnlyList<MetalPurity> SilverPurities { get; } = [MetalPurity.Silver925, MetalPurity.Silver999];
+
+    public IReadOnlyList<MetalPurity> AvailablePurities =>
+        Metal == Metal.Gold ? GoldPurities : SilverPurities;
+
+    public OldMetalViewModel(
+        IOldMetalPurchaseRepository purchaseRepository,
+        ICustomerRepository customerRepository,
+        IMetalRateRepository metalRateRepository,
+        IStockLedgerRepository stockLedgerRepository)
+    {
+        _purchaseRepository = purchaseRepository;
+        _customerRepository = customerRepository;
+        _metalRateRepository = metalRateRepository;
+        _stockLedgerRepository = stockLedgerRepository;
+        // Starts without awaiting. Load errors surface through StatusMessage.
+        _ = LoadPurchasesAsync();
+    }
+
+    /// <summary>
+    /// Every edit to the search text starts a lookup. Text under two characters clears the
+    /// suggestions instead.
+    /// </summary>
+    partial void OnCustomerSearchChanged(string value) => _ = SearchCustomersAsync();
+
+    partial void OnMetalChanged(Metal value)
+    {
+        OnPropertyChanged(nameof(AvailablePurities));
+        // Runs after AvailablePurities is raised so the chosen purity belongs to the new list. The
+        // Purity change also triggers Recalculate.
+        Purity = value == Metal.Gold ? MetalPurity.Gold22k : MetalPurity.Silver925;
+        _ = LoadRateForMetalAsync();
+    }
+
+    partial void OnGrossWeightChanged(decimal value) => Recalculate();
+    partial void OnStoneWeightChanged(decimal value) => Recalculate();
+    partial void OnPurityChanged(MetalPurity value) => Recalculate();
+    partial void OnMetalRateChanged(decimal value) => Recalculate();
+    partial void OnDeductionPercentChanged(decimal value) => Recalculate();
+
+    private async Task SearchCustomersAsync()
+    {
+        if (string.IsNullOrWhiteSpace(CustomerSearch) || CustomerSearch.Length < 2)
+        {
+            CustomerSuggestions.Clear();
+            return;
+        }
+        var results = await _customerRepository.SearchAsync(CustomerSearch);
+        CustomerSuggestions = new ObservableCollection<Customer>(results);
+    }
+
+    [RelayCommand]
+    private void SelectCustomer(Customer? customer)
+    {
+        if (customer is null) return;
+        CustomerId = customer.Id;
+        CustomerName = customer.Name;
+        CustomerSearch = customer.Name;
+        CustomerSuggestions.Clear();
+    }
+
+    private async Task LoadRateForMetalAsync()
+    {
+        // With no stored rate for this metal and purity, the rate becomes 0 and every value works
+        // out to zero.
+        var rate = await _metalRateRepository.GetLatestRateAsync(Metal, Purity);
+        MetalRate = rate?.RatePerGram ?? 0;
+    }
+
+    private void Recalculate()
+    {
+        try
+        {
+            // Any exception from the calculator is swallowed and the derived fields keep their
+            // previous values.
+            var calc = OldMetalCalculator.Calculate(GrossWeight, StoneWeight, Purity, MetalRate, DeductionPercent);
+            NetWeight = calc.NetWeight;
+            PurityFactor = calc.PurityFactor;
+            FineWeight = calc.FineWeight;
+            GrossValue = calc.GrossValue;
+            DeductionAmount = calc.DeductionAmount;
+            FinalValue = calc.FinalValue;
+        }
+        catch { }
+    }
+
+    [RelayCommand]
+    private async Task LoadPurchasesAsync()
+    {
+        IsLoading = true;
+        try
+        {
+            var results = await _purchaseRepository.GetByDateRangeAsync(FilterFrom, FilterTo);
+            Purchases = new ObservableCollection<OldMetalPurchase>(results);
+        }
+        catch (Exception ex) { StatusMessage = $"Error: {ex.Message}"; }
+        finally { IsLoading = false; }
+    }
+
+    [RelayCommand]
+    private async Task NewPurchaseAsync()
+    {
+        // Entry mode is shown before the next purchase number arrives.
+        IsListMode = false;
+        IsEntryMode = true;
+        PurchaseNumber = await _purchaseRepository.GetNextPurchaseNumberAsync();
+        PurchaseDate = DateTime.Today;
+        CustomerId = null;
+        CustomerName = string.Empty;
+        CustomerSearch = string.Empty;
+        // Assigning Gold fires OnMetalChanged only when the metal was something else, so the rate
+        // is loaded explicitly further down.
+        Metal = Metal.Gold;
+        ItemDescription = string.Empty;
+        GrossWeight = 0;
+        StoneWeight = 0;
+        DeductionPercent = 0;
+        Notes = string.Empty;
+        // Reloads the rate even when Metal was already Gold and no change hook ran.
+        await LoadRateForMetalAsync();
+        // Weights reset to the value they already held raise no change, so the derived fields are
+        // refreshed here directly.
+        Recalculate();
+    }
+
+    [RelayCommand]
+    private async Task SavePurchaseAsync()
+    {
+        // Gross weight is the only field checked before saving. Every other field is stored as
+        // entered.
+        if (GrossWeight <= 0)
+        {
+            StatusMessage = "Gross weight is required.";
+            return;
+        }
+
+        IsLoading = true;
+        try
+        {
+            // Blank text fields are stored as null. The full final value is recorded as paid and
+            // the purchase is marked Completed.
+            var purchase = new OldMetalPurchase
+            {
+                PurchaseNumber = PurchaseNumber,
+                Date = PurchaseDate,
+                CustomerId = CustomerId,
+                CustomerName = string.IsNullOrWhiteSpace(CustomerName) ? null : CustomerName,
+                Metal = Metal,
+                ItemDescription = string.IsNullOrWhiteSpace(ItemDescription) ? null : ItemDescription,
+                GrossWeight = GrossWeight,
+                StoneWeight = StoneWeight,
+                NetWeight = NetWeight,
+                Purity = Purity,
+                PurityFactor = PurityFactor,
+                FineWeight = FineWeight,
+                MetalRate = MetalRate,
+                DeductionPercent = DeductionPercent,
+                DeductionAmount = DeductionAmount,
+                GrossValue = GrossValue,
+                FinalValue = FinalValue,
+                PaymentAmount = FinalValue,
+                Status = TransactionStatus.Completed,
+                Notes = string.IsNullOrWhiteSpace(Notes) ? null : Notes,
+            };
+            // The purchase is saved first because its id becomes the ledger's ReferenceId. If the
+            // ledger write then throws, the purchase stays saved, the error shows in StatusMessage
+            // and the screen remains in entry mode.
+            var id = await _purchaseRepository.CreateAsync(purchase);
+
+            // Record stock ledger — IN
+            await _stockLedgerRepository.CreateAsync(new StockLedger
+            {
+                TransactionDate = PurchaseDate,
+                Metal = Metal,
+                Purity = Purity,
+                TransactionType = TransactionType.In,
+                ReferenceType = "OldMetalPurchase",
+                ReferenceId = id,
+                WeightIn = NetWeight,
+                WeightOut = 0,
+                FineWeightIn = FineWeight,
+                FineWeightOut = 0,
+                Remarks = $"Old metal purchase {PurchaseNumber}",
+            });
+
+            StatusMessage = $"Purchase {PurchaseNumber} saved. Stock updated.";
+            // Returns to the list before reloading it. The saved message stays unless the reload
+            // fails.
+            BackToList();
+            await LoadPurchasesAsync();
+        }
+        catch (Exception ex) { StatusMessage = $"Error: {ex.Message}"; }
+        finally { IsLoading = false; }
+    }
+
+    [RelayCommand]
+    private void BackToList()
+    {
+        IsEntryMode = false;
+        IsListMode = true;
+    }
+}
