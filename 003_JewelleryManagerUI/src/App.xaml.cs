@@ -32,7 +32,7 @@ using Serilog;
 
 namespace JewelleryManager.UI;
 
-public partial class App : Application
+public partial class App : System.Windows.Application
 {
     /// <summary>
     /// Built in OnStartup and disposed in OnExit; stays null if startup throws before the host is
@@ -105,10 +105,10 @@ public partial class App : Application
 
             // These four states block the main window; Active and Trial pass straight through. Any
             // other status also passes here without the dialog.
-            if (info.Status == LicenseStatus.Unregistered || 
-                info.Status == LicenseStatus.Expired || 
-                info.Status == LicenseStatus.SystemMismatch || 
-                info.Status == LicenseStatus.TamperingDetected)
+            if (info.Status == LicenseStatus.TrialExpired || 
+                info.Status == LicenseStatus.LicenseExpired || 
+                info.Status == LicenseStatus.InvalidMachine || 
+                info.Status == LicenseStatus.Tampered)
             {
                 var regWindow = Services.GetRequiredService<LicenseRegistrationWindow>();
                 // Modal; startup waits here, and OnExplicitShutdown keeps the app alive when this
@@ -118,7 +118,7 @@ public partial class App : Application
                 // The status is read again because the dialog may have registered a licence; only
                 // Active or Trial lets startup continue.
                 info = await licenseService.GetLicenseInfoAsync();
-                if (info.Status != LicenseStatus.Active && info.Status != LicenseStatus.Trial)
+                if (info.Status != LicenseStatus.Licensed && info.Status != LicenseStatus.TrialActive)
                 {
                     Log.Information("User exited license registration window without active license or trial.");
                     Shutdown(0);

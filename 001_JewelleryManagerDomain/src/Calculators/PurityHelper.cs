@@ -18,6 +18,10 @@ public static class PurityHelper
         { MetalPurity.Gold22K, 0.9167m },
         { MetalPurity.Gold20K, 0.8333m },
         { MetalPurity.Gold18K, 0.7500m },
+        { MetalPurity.Gold23K, 0.9583m },
+        { MetalPurity.Gold21K, 0.8750m },
+        { MetalPurity.Gold14K, 0.5833m },
+        { MetalPurity.Gold9K, 0.3750m },
         { MetalPurity.Silver999, 0.9990m },
         { MetalPurity.Silver925, 0.9250m }
     };
@@ -28,6 +32,10 @@ public static class PurityHelper
         { MetalPurity.Gold22K, "22K" },
         { MetalPurity.Gold20K, "20K" },
         { MetalPurity.Gold18K, "18K" },
+        { MetalPurity.Gold23K, "23K" },
+        { MetalPurity.Gold21K, "21K" },
+        { MetalPurity.Gold14K, "14K" },
+        { MetalPurity.Gold9K, "9K" },
         { MetalPurity.Silver999, "999" },
         { MetalPurity.Silver925, "925" }
     };
@@ -38,6 +46,10 @@ public static class PurityHelper
         { MetalPurity.Gold22K, Metal.Gold },
         { MetalPurity.Gold20K, Metal.Gold },
         { MetalPurity.Gold18K, Metal.Gold },
+        { MetalPurity.Gold23K, Metal.Gold },
+        { MetalPurity.Gold21K, Metal.Gold },
+        { MetalPurity.Gold14K, Metal.Gold },
+        { MetalPurity.Gold9K, Metal.Gold },
         { MetalPurity.Silver999, Metal.Silver },
         { MetalPurity.Silver925, Metal.Silver }
     };

@@ -25,6 +25,10 @@ public enum MetalPurity
     Gold22K = 101,
     Gold20K = 102,
     Gold18K = 103,
+    Gold23K = 104,
+    Gold21K = 105,
+    Gold14K = 106,
+    Gold9K = 107,
     Silver999 = 200,
     Silver925 = 201
 }
@@ -51,7 +55,12 @@ public enum PaymentMode
     UPI = 2,
     Card = 3,
     Bank = 4,
-    Other = 5
+    Other = 5,
+    Cheque = 6,
+    NEFT = 7,
+    RTGS = 8,
+    IMPS = 9,
+    Wallet = 10
 }
 
 /// <summary>
@@ -76,7 +85,8 @@ public enum TransactionStatus
 {
     Active = 1,
     Cancelled = 2,
-    Voided = 3
+    Voided = 3,
+    Converted = 4
 }
 
 /// <summary>

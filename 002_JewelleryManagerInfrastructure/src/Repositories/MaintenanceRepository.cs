@@ -162,6 +162,6 @@ public class MaintenanceRepository : IMaintenanceRepository
         using var connection = _connectionFactory.CreateConnection();
         return await connection.ExecuteScalarAsync<int>(
             "SELECT COUNT(*) FROM Maintenance WHERE Status = @Status;",
-            new { Status = (int)MaintenanceStatus.ReadyForDelivery });
+            new { Status = (int)MaintenanceStatus.Ready });
     }
 }

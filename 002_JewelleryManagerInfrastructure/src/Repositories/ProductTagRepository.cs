@@ -229,7 +229,7 @@ WHERE Id = @Id;";
     }
 
     /// <summary>Returns (ItemCount, TotalGrossWeight) for all InStock tags of a given metal.</summary>
-    public async Task<(int ItemCount, decimal TotalWeight)> GetInStockSummaryAsync(Metal metal)
+    public async Task<(int Count, decimal TotalWeight)> GetInStockSummaryAsync(Metal metal)
     {
         using var connection = _connectionFactory.CreateConnection();
         // Status 1 is the stored value taken here as in-stock; COALESCE gives 0 weight when no

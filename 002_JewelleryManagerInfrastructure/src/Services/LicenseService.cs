@@ -107,11 +107,11 @@ public class LicenseService : ILicenseService
                         : $"Licensed to {validation.Payload.CustomerName} (Lifetime / Perpetual)"
                 };
             }
-            else if (validation.Status == LicenseStatus.Expired)
+            else if (validation.Status == LicenseStatus.LicenseExpired)
             {
                 return new LicenseInfo
                 {
-                    Status = LicenseStatus.Expired,
+                    Status = LicenseStatus.LicenseExpired,
                     MachineId = machineId,
                     CustomerName = validation.Payload?.CustomerName ?? savedCustomer ?? "Customer",
                     ExpiryDate = validation.Payload?.ExpiryDate,
@@ -147,7 +147,7 @@ public class LicenseService : ILicenseService
             {
                 return new LicenseInfo
                 {
-                    Status = LicenseStatus.ConfigurationError,
+                    Status = LicenseStatus.Tampered,
                     MachineId = machineId,
                     DisplayMessage = "System clock irregularity detected. Please restore correct system time to continue trial."
                 };
@@ -223,7 +223,7 @@ public class LicenseService : ILicenseService
             var parts = key.Split('.');
             if (parts.Length != 2)
             {
-                return new LicenseValidationResult { IsValid = false, Status = LicenseStatus.ConfigurationError, Message = "Invalid license key structure." };
+                return new LicenseValidationResult { IsValid = false, Status = LicenseStatus.Tampered, Message = "Invalid license key structure." };
             }
 
             var payloadBase64 = parts[0];
@@ -238,7 +238,7 @@ public class LicenseService : ILicenseService
 
             if (!CryptographicOperations.FixedTimeEquals(providedSignatureBytes, computedSignatureBytes))
             {
-                return new LicenseValidationResult { IsValid = false, Status = LicenseStatus.ConfigurationError, Message = "License key cryptographic signature is invalid or altered." };
+                return new LicenseValidationResult { IsValid = false, Status = LicenseStatus.Tampered, Message = "License key cryptographic signature is invalid or altered." };
             }
 
             // 2. Parse and Validate Payload
@@ -247,7 +247,7 @@ public class LicenseService : ILicenseService
 
             if (payload == null)
             {
-                return new LicenseValidationResult { IsValid = false, Status = LicenseStatus.ConfigurationError, Message = "Failed to decode license payload." };
+                return new LicenseValidationResult { IsValid = false, Status = LicenseStatus.Tampered, Message = "Failed to decode license payload." };
             }
 
             // 3. Check Machine ID binding
@@ -256,7 +256,7 @@ public class LicenseService : ILicenseService
                 return new LicenseValidationResult 
                 { 
                     IsValid = false, 
-                    Status = LicenseStatus.MachineMismatch, 
+                    Status = LicenseStatus.InvalidMachine, 
                     Message = $"License was issued for a different system (Machine ID: {payload.mid}). This system is {machineId}." 
                 };
             }
@@ -267,7 +267,7 @@ public class LicenseService : ILicenseService
                 return new LicenseValidationResult 
                 { 
                     IsValid = false, 
-                    Status = LicenseStatus.Expired, 
+                    Status = LicenseStatus.LicenseExpired, 
                     Message = $"License expired on {payload.exp.Value:dd MMM yyyy}." 
                 };
             }
@@ -295,7 +295,7 @@ public class LicenseService : ILicenseService
             return new LicenseValidationResult 
             { 
                 IsValid = false, 
-                Status = LicenseStatus.ConfigurationError, 
+                Status = LicenseStatus.Tampered, 
                 Message = "License validation error: " + ex.Message 
             };
         }

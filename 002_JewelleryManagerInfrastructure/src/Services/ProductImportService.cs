@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JewelleryManager.Application.Interfaces;
-using JewelleryManager.Application.Models;
-using JewelleryManager.Application.Services;
 using JewelleryManager.Domain.Calculators;
 using JewelleryManager.Domain.Entities;
 using JewelleryManager.Domain.Enums;
@@ -40,4 +38,11 @@ public class ProductImportResult
 
     public decimal TotalGoldWeight => Rows.Where(r => r.IsValid && r.Tag.Metal == Metal.Gold).Sum(r => r.Tag.GrossWeight);
     public decimal TotalSilverWeight => Rows.Where(r => r.IsValid && r.Tag.Metal == Metal.Silver).Sum(r => r.Tag.GrossWeight);
+}
+
+public class ProductImportService
+{
+    public ProductImportResult ParseCsv(string csv) => throw new NotImplementedException();
+
+    public static string GenerateSampleCsvTemplate() => throw new NotImplementedException();
 }

@@ -97,7 +97,7 @@ public class StatementValidationService : IStatementValidationService
             {
                 Date = s.Date,
                 ReferenceNumber = s.SaleNumber,
-                TransactionType = StatementTransactionType.Sale,
+                TransactionType = StatementTransactionType.SaleInvoice,
                 Particulars = $"Jewellery Sale Invoice ({s.SaleNumber})",
                 DebitAmount = s.GrandTotal,
                 CreditAmount = 0m,
@@ -114,7 +114,7 @@ public class StatementValidationService : IStatementValidationService
             {
                 Date = m.ReceivedDate,
                 ReferenceNumber = m.MaintenanceNumber,
-                TransactionType = StatementTransactionType.Maintenance,
+                TransactionType = StatementTransactionType.MaintenanceCharge,
                 Particulars = $"Maintenance / Repair Service: {m.JewelleryDescription}",
                 DebitAmount = m.TotalCharge,
                 CreditAmount = 0m,
@@ -131,7 +131,7 @@ public class StatementValidationService : IStatementValidationService
             {
                 Date = p.PaymentDate,
                 ReferenceNumber = !string.IsNullOrWhiteSpace(p.VoucherNumber) ? p.VoucherNumber : $"PAY-{p.Id}",
-                TransactionType = StatementTransactionType.Payment,
+                TransactionType = StatementTransactionType.PaymentReceipt,
                 Particulars = $"Payment Received via {p.PaymentMode}" + (string.IsNullOrWhiteSpace(p.Notes) ? "" : $" ({p.Notes})"),
                 DebitAmount = 0m,
                 CreditAmount = p.Amount,
@@ -164,7 +164,7 @@ public class StatementValidationService : IStatementValidationService
         // Sort entries chronologically (Date ASC, then Sales before other entries)
         entries = entries
             .OrderBy(e => e.Date)
-            .ThenBy(e => e.TransactionType == StatementTransactionType.Sale ? 0 : 1)
+            .ThenBy(e => e.TransactionType == StatementTransactionType.SaleInvoice ? 0 : 1)
             .ToList();
 
         // 3. Calculate Running Balance Step-by-Step
@@ -236,7 +236,7 @@ public class StatementValidationService : IStatementValidationService
         }
 
         // Verify Invoice Settlement completeness
-        var saleEntries = statement.Entries.Where(e => e.TransactionType == StatementTransactionType.Sale).ToList();
+        var saleEntries = statement.Entries.Where(e => e.TransactionType == StatementTransactionType.SaleInvoice).ToList();
         result.TotalInvoicesCount = saleEntries.Count;
         result.SettledInvoicesCount = saleEntries.Count(e => e.Status == "Settled");
         // Every sale that is not "Settled" counts as pending, so Partial and Unpaid are both

@@ -207,7 +207,7 @@ public partial class MainViewModel : ObservableObject
         {
             var licenseInfo = await _licenseService.GetLicenseInfoAsync();
 
-            if (licenseInfo.Status == JewelleryManager.Domain.Entities.LicenseStatus.Active)
+            if (licenseInfo.Status == JewelleryManager.Domain.Entities.LicenseStatus.Licensed)
             {
                 // Perpetual licences show no date. Otherwise only day and month appear, so an
                 // expiry of 5 March shows "⭐ PRO (05 Mar)".
@@ -215,7 +215,7 @@ public partial class MainViewModel : ObservableObject
                 LicenseBadgeBackground = "#065F46"; // Green 800
                 LicenseBadgeForeground = "#6EE7B7"; // Green 300
             }
-            else if (licenseInfo.Status == JewelleryManager.Domain.Entities.LicenseStatus.Trial)
+            else if (licenseInfo.Status == JewelleryManager.Domain.Entities.LicenseStatus.TrialActive)
             {
                 // Shows TrialDaysRemaining exactly as returned, for example "⏳ TRIAL (7 Days
                 // Left)".

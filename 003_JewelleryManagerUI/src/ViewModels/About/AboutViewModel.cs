@@ -62,10 +62,10 @@ public partial class AboutViewModel : ObservableObject
             // Evaluation".
             LicenseStatusText = info.Status switch
             {
-                JewelleryManager.Domain.Entities.LicenseStatus.Active => info.IsPerpetual ? "⭐ Lifetime License Active" : "⭐ Commercial Subscription Active",
-                JewelleryManager.Domain.Entities.LicenseStatus.Trial => $"⏳ Free Trial Active ({info.TrialDaysRemaining} Days Remaining)",
+                JewelleryManager.Domain.Entities.LicenseStatus.Licensed => info.IsPerpetual ? "⭐ Lifetime License Active" : "⭐ Commercial Subscription Active",
+                JewelleryManager.Domain.Entities.LicenseStatus.TrialActive => $"⏳ Free Trial Active ({info.TrialDaysRemaining} Days Remaining)",
                 JewelleryManager.Domain.Entities.LicenseStatus.TrialExpired => "❌ Free Trial Expired",
-                JewelleryManager.Domain.Entities.LicenseStatus.Expired => "❌ License Expired",
+                JewelleryManager.Domain.Entities.LicenseStatus.LicenseExpired => "❌ License Expired",
                 _ => "Unregistered / Evaluation"
             };
             // A null ExpiryDate means there is no end date, so it is shown as perpetual.

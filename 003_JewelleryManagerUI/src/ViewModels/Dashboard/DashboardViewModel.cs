@@ -147,22 +147,22 @@ public partial class DashboardViewModel : ObservableObject
                     // Purities outside these six cases are ignored without error.
                     switch (rate.Purity)
                     {
-                        case MetalPurity.K24:
+                        case MetalPurity.Gold24K:
                             Gold24KRate = rate.RatePerGram;
                             break;
-                        case MetalPurity.K22:
+                        case MetalPurity.Gold22K:
                             Gold22KRate = rate.RatePerGram;
                             break;
-                        case MetalPurity.K20:
+                        case MetalPurity.Gold20K:
                             Gold20KRate = rate.RatePerGram;
                             break;
-                        case MetalPurity.K18:
+                        case MetalPurity.Gold18K:
                             Gold18KRate = rate.RatePerGram;
                             break;
-                        case MetalPurity.S999:
+                        case MetalPurity.Silver999:
                             Silver999Rate = rate.RatePerGram;
                             break;
-                        case MetalPurity.S925:
+                        case MetalPurity.Silver925:
                             Silver925Rate = rate.RatePerGram;
                             break;
                     }
@@ -177,12 +177,12 @@ public partial class DashboardViewModel : ObservableObject
                 // this order because the assignments below read them by index.
                 var goldRates = new[]
                 {
-                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.K24),
-                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.K22),
-                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.K20),
-                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.K18),
-                    await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.S999),
-                    await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.S925)
+                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold24K),
+                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold22K),
+                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold20K),
+                    await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold18K),
+                    await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.Silver999),
+                    await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.Silver925)
                 };
 
                 // A purity with no recorded rate keeps whatever value the field already held,
@@ -220,10 +220,10 @@ public partial class DashboardViewModel : ObservableObject
             // ── Load Stock Summary ─────────────────────
             var goldPuritys = new[]
             {
-                MetalPurity.K24,
-                MetalPurity.K22,
-                MetalPurity.K20,
-                MetalPurity.K18
+                MetalPurity.Gold24K,
+                MetalPurity.Gold22K,
+                MetalPurity.Gold20K,
+                MetalPurity.Gold18K
             };
 
             // Gold stock is the plain sum over the four gold purities, with no fineness weighting;
@@ -239,8 +239,8 @@ public partial class DashboardViewModel : ObservableObject
 
             var silverPuritys = new[]
             {
-                MetalPurity.S999,
-                MetalPurity.S925
+                MetalPurity.Silver999,
+                MetalPurity.Silver925
             };
 
             // Silver is summed the same way across 999 and 925.

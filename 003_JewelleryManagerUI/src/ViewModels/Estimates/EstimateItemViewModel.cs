@@ -13,7 +13,7 @@ public partial class EstimateItemViewModel : ObservableObject
     [ObservableProperty] private Metal _metal = Metal.Gold;
     [ObservableProperty] private string _jewelleryType = string.Empty;
     [ObservableProperty] private string _description = string.Empty;
-    [ObservableProperty] private MetalPurity _purity = MetalPurity.K24;
+    [ObservableProperty] private MetalPurity _purity = MetalPurity.Gold24K;
 
     [ObservableProperty] private decimal _grossWeight;
     [ObservableProperty] private decimal _stoneWeight;

@@ -322,8 +322,8 @@ public partial class EstimatesViewModel : ObservableObject
 
         // Gold uses the latest 22K rate as the base for all gold purities. If no rate exists, the
         // value falls back to 0, and every derived rate is then 0 too.
-        var goldRate = await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.K22);
-        var silverRate = await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.Pure);
+        var goldRate = await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold22K);
+        var silverRate = await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.Silver999);
         GoldRate = goldRate?.RatePerGram ?? 0;
         SilverRate = silverRate?.RatePerGram ?? 0;
 
@@ -418,9 +418,9 @@ public partial class EstimatesViewModel : ObservableObject
         // becomes 74.00. Silver arms are matched first, so silver with any other purity takes
         // SilverRate unchanged.
         var vm = new EstimateItemViewModel(
-            findItemByName: itemTypeName =>
+            itemMasterLookup: itemTypeName =>
                 JewelleryTypes.FirstOrDefault(j => j.ItemType.Equals(itemTypeName, StringComparison.OrdinalIgnoreCase)),
-            getRateForMetalPurity: (metal, purity) => GetRateForMetalPurity(metal, purity));
+            rateLookup: (metal, purity) => GetRateForMetalPurity(metal, purity));
         // Every item is subscribed here. Anything removing an item must unsubscribe it too.
         vm.CalculationChanged += RecalculateTotals;
         return vm;
@@ -429,12 +429,12 @@ public partial class EstimatesViewModel : ObservableObject
     /// <summary>Returns the correct rate based on the selected metal and purity.</summary>
     public decimal GetRateForMetalPurity(Metal metal, MetalPurity purity) => (metal, purity) switch
     {
-        (Metal.Silver, MetalPurity.S925) => Math.Round(SilverRate * 0.925m, 2),
+        (Metal.Silver, MetalPurity.Silver925) => Math.Round(SilverRate * 0.925m, 2),
         (Metal.Silver, _) => SilverRate,
-        (_, MetalPurity.K24) => Math.Round(GoldRate * 24m / 22m, 2),
-        (_, MetalPurity.K22) => GoldRate,
-        (_, MetalPurity.K20) => Math.Round(GoldRate * 20m / 22m, 2),
-        (_, MetalPurity.K18) => Math.Round(GoldRate * 18m / 22m, 2),
+        (_, MetalPurity.Gold24K) => Math.Round(GoldRate * 24m / 22m, 2),
+        (_, MetalPurity.Gold22K) => GoldRate,
+        (_, MetalPurity.Gold20K) => Math.Round(GoldRate * 20m / 22m, 2),
+        (_, MetalPurity.Gold18K) => Math.Round(GoldRate * 18m / 22m, 2),
         _ => GoldRate,
     };
 
@@ -476,7 +476,7 @@ public partial class EstimatesViewModel : ObservableObject
                 GoldRate = GoldRate,
                 SilverRate = SilverRate,
                 Notes = string.IsNullOrWhiteSpace(Notes) ? null : Notes,
-                Status = TransactionStatus.Completed,
+                Status = TransactionStatus.Active,
                 TotalMetalValue = TotalMetalValue,
                 TotalWastageValue = TotalWastageValue,
                 TotalMakingCharge = TotalMakingCharge,
@@ -561,7 +561,7 @@ public partial class EstimatesViewModel : ObservableObject
     private async Task CancelEstimateAsync()
     {
         // Only completed estimates can be cancelled.
-        if (SelectedEstimate is null || SelectedEstimate.Status != TransactionStatus.Completed) return;
+        if (SelectedEstimate is null || SelectedEstimate.Status != TransactionStatus.Active) return;
 
         // UpdateAsync takes an item list, so the existing items are reloaded and saved back
         // unchanged with the new status.

@@ -75,7 +75,7 @@ namespace JewelleryManager.UI.ViewModels.Licensing
 
                 switch (info.Status)
                 {
-                    case LicenseStatus.Activated:
+                    case LicenseStatus.Licensed:
                         // An activated licence also counts as allowed, so ContinueTrial and Close
                         // both report true.
                         IsTrialAllowed = true;
@@ -101,14 +101,14 @@ namespace JewelleryManager.UI.ViewModels.Licensing
                         StatusBadgeColor = "#F87171"; // Red 400
                         break;
 
-                    case LicenseStatus.SubscriptionExpired:
+                    case LicenseStatus.LicenseExpired:
                         IsTrialAllowed = false;
                         IsActivated = false;
                         LicenseStatusText = $"🚫 Subscription Expired on {info.ExpiryDate:dd MMM yyyy}. Renewal required.";
                         StatusBadgeColor = "#F87171"; // Red 400
                         break;
 
-                    case LicenseStatus.TamperSuspected:
+                    case LicenseStatus.Tampered:
                         IsTrialAllowed = false;
                         IsActivated = false;
                         LicenseStatusText = "⚠️ System clock irregularity detected. Please restore correct system time.";

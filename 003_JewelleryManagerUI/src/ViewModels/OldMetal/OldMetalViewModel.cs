@@ -42,7 +42,7 @@ public partial class OldMetalViewModel : ObservableObject
     [ObservableProperty] private decimal _grossWeight;
     [ObservableProperty] private decimal _stoneWeight;
     [ObservableProperty] private decimal _netWeight;
-    [ObservableProperty] private MetalPurity _purity = MetalPurity.Gold22k;
+    [ObservableProperty] private MetalPurity _purity = MetalPurity.Gold22K;
     [ObservableProperty] private decimal _purityFactor;
     [ObservableProperty] private decimal _fineWeight;
     [ObservableProperty] private decimal _metalRate;
@@ -53,7 +53,7 @@ public partial class OldMetalViewModel : ObservableObject
     [ObservableProperty] private string _notes = string.Empty;
 
     public IReadOnlyList<Metal> Metals { get; } = [Metal.Gold, Metal.Silver];
-    public IReadOnlyList<MetalPurity> GoldPurities { get; } = [MetalPurity.Gold24k, MetalPurity.Gold22k, MetalPurity.Gold18k, MetalPurity.Gold14k];
+    public IReadOnlyList<MetalPurity> GoldPurities { get; } = [MetalPurity.Gold24K, MetalPurity.Gold22K, MetalPurity.Gold18K, MetalPurity.Gold14K];
     public IReadOnlyList<MetalPurity> SilverPurities { get; } = [MetalPurity.Silver925, MetalPurity.Silver999];
 
     public IReadOnlyList<MetalPurity> AvailablePurities =>
@@ -84,7 +84,7 @@ public partial class OldMetalViewModel : ObservableObject
         OnPropertyChanged(nameof(AvailablePurities));
         // Runs after AvailablePurities is raised so the chosen purity belongs to the new list. The
         // Purity change also triggers Recalculate.
-        Purity = value == Metal.Gold ? MetalPurity.Gold22k : MetalPurity.Silver925;
+        Purity = value == Metal.Gold ? MetalPurity.Gold22K : MetalPurity.Silver925;
         _ = LoadRateForMetalAsync();
     }
 
@@ -215,7 +215,7 @@ public partial class OldMetalViewModel : ObservableObject
                 GrossValue = GrossValue,
                 FinalValue = FinalValue,
                 PaymentAmount = FinalValue,
-                Status = TransactionStatus.Completed,
+                Status = TransactionStatus.Active,
                 Notes = string.IsNullOrWhiteSpace(Notes) ? null : Notes,
             };
             // The purchase is saved first because its id becomes the ledger's ReferenceId. If the
@@ -229,7 +229,7 @@ public partial class OldMetalViewModel : ObservableObject
                 TransactionDate = PurchaseDate,
                 Metal = Metal,
                 Purity = Purity,
-                TransactionType = TransactionType.In,
+                TransactionType = TransactionType.OldMetalPurchase,
                 ReferenceType = "OldMetalPurchase",
                 ReferenceId = id,
                 WeightIn = NetWeight,

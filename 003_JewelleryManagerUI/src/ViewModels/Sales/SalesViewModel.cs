@@ -97,7 +97,7 @@ public partial class SalesViewModel : ObservableObject
         PaymentMode.NEFT,
         PaymentMode.RTGS,
         PaymentMode.IMPS,
-        PaymentMode.BankTransfer,
+        PaymentMode.Bank,
         PaymentMode.Wallet
     };
 
@@ -186,8 +186,8 @@ public partial class SalesViewModel : ObservableObject
 
         // A missing latest rate leaves the header rate at 0, and lines priced from it stay at zero
         // until a rate is entered.
-        var gold = await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Fine99);
-        var silver = await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.Silver);
+        var gold = await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold22K);
+        var silver = await _metalRateRepository.GetLatestRateAsync(Metal.Silver, MetalPurity.Silver999);
         GoldRate = gold?.RatePerGram ?? 0m;
         SilverRate = silver?.RatePerGram ?? 0m;
 
@@ -301,9 +301,9 @@ public partial class SalesViewModel : ObservableObject
     private EstimateItemViewModel CreateItemViewModel()
     {
         var vm = new EstimateItemViewModel(
-            itemTypeResolver: itemTypeName => JewelleryTypes
+            itemMasterLookup: itemTypeName => JewelleryTypes
                 .FirstOrDefault(j => j.ItemType.Equals(itemTypeName, StringComparison.OrdinalIgnoreCase)),
-            rateResolver: (metal, purity) => GetRateForMetalPurity(metal, purity));
+            rateLookup: (metal, purity) => GetRateForMetalPurity(metal, purity));
 
         // Every line feeds the totals through this subscription. Any code that removes a line must
         // unsubscribe first.
@@ -331,10 +331,10 @@ public partial class SalesViewModel : ObservableObject
 
         return purity switch
         {
-            MetalPurity.Fine999 => Math.Round(GoldRate * 24m / 22m, 2),
-            MetalPurity.Fine99 => GoldRate,
-            MetalPurity.Standard91_6 => Math.Round(GoldRate * 20m / 22m, 2),
-            MetalPurity.K18_75 => Math.Round(GoldRate * 18m / 22m, 2),
+            MetalPurity.Gold24K => Math.Round(GoldRate * 24m / 22m, 2),
+            MetalPurity.Gold22K => GoldRate,
+            MetalPurity.Gold20K => Math.Round(GoldRate * 20m / 22m, 2),
+            MetalPurity.Gold18K => Math.Round(GoldRate * 18m / 22m, 2),
             _ => GoldRate,
         };
     }
@@ -355,7 +355,7 @@ public partial class SalesViewModel : ObservableObject
         var matches = await _estimateRepository.SearchAsync(EstimateSearch);
         // Only approved estimates can be converted
         EstimateSuggestions = new ObservableCollection<Estimate>(
-            matches.Where(e => e.Status == TransactionStatus.Approved));
+            matches.Where(e => e.Status == TransactionStatus.Active));
         HasEstimateSuggestions = EstimateSuggestions.Count > 0;
     }
 
@@ -430,7 +430,7 @@ public partial class SalesViewModel : ObservableObject
                 CustomerName = string.IsNullOrWhiteSpace(CustomerName) ? null : CustomerName,
                 EstimateId = EstimateId,
                 Notes = string.IsNullOrWhiteSpace(Notes) ? null : Notes,
-                Status = TransactionStatus.Approved,
+                Status = TransactionStatus.Active,
                 TotalAmount = TotalAmount,
                 OldMetalAdjustment = OldMetalAdjustment,
                 SchemeRedemption = SchemeRedemption,
@@ -497,7 +497,7 @@ public partial class SalesViewModel : ObservableObject
                         TransactionDate = SaleDate,
                         Metal = item.Metal,
                         Purity = item.Purity,
-                        TransactionType = TransactionType.Out,
+                        TransactionType = TransactionType.Sale,
                         ReferenceType = "Sale",
                         ReferenceId = saleId,
                         WeightIn = 0m,

@@ -172,7 +172,7 @@ public partial class SettingsViewModel : ObservableObject
         // added later, shows red.
         LicenseStatusColor = info.Status switch
         {
-            LicenseStatus.Active => "#4ADE80", // Success Green
+            LicenseStatus.Licensed => "#4ADE80", // Success Green
             LicenseStatus.TrialActive => "#F59E0B", // Warning Amber
             _ => "#F87171" // Error Red
         };
@@ -347,8 +347,8 @@ public partial class SettingsViewModel : ObservableObject
 
         var items = new List<JewelleryManager.Domain.Entities.SaleItem>
         {
-            new JewelleryManager.Domain.Entities.SaleItem { JewelleryType = "Gold Necklace", Purity = MetalPurity.K22, Description = "22K Antique Floral Finish", GrossWeight = 18.500m, NetWeight = 18.000m, MetalRate = 7200m, WastagePercent = 6.0m, MakingChargeAmount = 5500m, GstAmount = 4050m, FinalAmount = 139150m, SortOrder = 1 },
-            new JewelleryManager.Domain.Entities.SaleItem { JewelleryType = "Silver Anklet", Purity = MetalPurity.S925, Description = "92.5 Sterling Silver Pair", GrossWeight = 75.000m, NetWeight = 75.000m, MetalRate = 95m, WastagePercent = 2.0m, MakingChargeAmount = 1200m, GstAmount = 250m, FinalAmount = 8575m, SortOrder = 2 }
+            new JewelleryManager.Domain.Entities.SaleItem { JewelleryType = "Gold Necklace", Purity = MetalPurity.Gold22K, Description = "22K Antique Floral Finish", GrossWeight = 18.500m, NetWeight = 18.000m, MetalRate = 7200m, WastagePercent = 6.0m, MakingChargeAmount = 5500m, GstAmount = 4050m, FinalAmount = 139150m, SortOrder = 1 },
+            new JewelleryManager.Domain.Entities.SaleItem { JewelleryType = "Silver Anklet", Purity = MetalPurity.Silver925, Description = "92.5 Sterling Silver Pair", GrossWeight = 75.000m, NetWeight = 75.000m, MetalRate = 95m, WastagePercent = 2.0m, MakingChargeAmount = 1200m, GstAmount = 250m, FinalAmount = 8575m, SortOrder = 2 }
         };
 
         // The config is built from the current, possibly unsaved, edits, so the preview reflects
@@ -383,7 +383,7 @@ public partial class SettingsViewModel : ObservableObject
 
         var items = new List<JewelleryManager.Domain.Entities.EstimateItem>
         {
-            new JewelleryManager.Domain.Entities.EstimateItem { JewelleryType = "Gold Bangles Pair", Purity = MetalPurity.K22, Description = "22K Traditional Design", GrossWeight = 12.000m, NetWeight = 12.000m, MetalRate = 7200m, WastagePercent = 6.0m, MakingChargeAmount = 4500m, GstAmount = 2882m, FinalAmount = 98966m, SortOrder = 1 }
+            new JewelleryManager.Domain.Entities.EstimateItem { JewelleryType = "Gold Bangles Pair", Purity = MetalPurity.Gold22K, Description = "22K Traditional Design", GrossWeight = 12.000m, NetWeight = 12.000m, MetalRate = 7200m, WastagePercent = 6.0m, MakingChargeAmount = 4500m, GstAmount = 2882m, FinalAmount = 98966m, SortOrder = 1 }
         };
 
         var config = BuildCurrentTemplateConfig();

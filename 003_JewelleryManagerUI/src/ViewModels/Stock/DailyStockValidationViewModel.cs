@@ -1,9 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using JewelleryManager.Application.Services;
 using JewelleryManager.Domain.Enums;
 using JewelleryManager.Domain.Interfaces;
-using JewelleryManager.UI.MVVM;
 using Microsoft.Win32;
 
 namespace JewelleryManager.UI.ViewModels.Stock

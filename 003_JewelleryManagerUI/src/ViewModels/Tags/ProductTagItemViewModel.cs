@@ -52,7 +52,7 @@ public partial class ProductTagItemViewModel : ObservableObject
     /// </summary>
     public string StatusBadgeColor => Status switch
     {
-        ProductTagStatus.Available => "#10B981",
+        ProductTagStatus.InStock => "#10B981",
         ProductTagStatus.Sold => "#EF4444",
         ProductTagStatus.Reserved => "#F59E0B",
         _ => "#6B7280",

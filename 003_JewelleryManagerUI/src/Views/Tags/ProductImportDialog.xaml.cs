@@ -141,7 +141,7 @@ public partial class ProductImportDialog : Window
                         Purity = group.Key.Purity,
                         WeightIn = totalGrossWeight,
                         WeightOut = 0m,
-                        TransactionType = TransactionType.ItemAddition,
+                        TransactionType = TransactionType.OpeningStock,
                         Remarks = $"Opening stock from product catalog import ({group.Count()} items)"
                     };
 

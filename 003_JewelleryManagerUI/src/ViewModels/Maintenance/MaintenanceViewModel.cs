@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace JewelleryManager.UI.ViewModels.Maintenance;
+
+public partial class MaintenanceViewModel : ObservableObject
+{
+}

@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace JewelleryManager.UI.ViewModels.MetalRates;
+
+public partial class MetalRatesViewModel : ObservableObject
+{
+}

@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace JewelleryManager.UI.ViewModels.Stock;
+
+public partial class StockViewModel : ObservableObject
+{
+}

@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace JewelleryManager.UI.ViewModels.Tags;
+
+public partial class ProductTagsViewModel : ObservableObject
+{
+}
