@@ -65,6 +65,11 @@ public class BackupService
 
         Logger.Information("Restoring from {BackupPath}", backupPath);
 
+        // The database runs in WAL mode and pooled connections keep it open, so recent changes may
+        // sit only in the -wal file, which would be replayed over the restored copy. Closing the
+        // pooled connections checkpoints the WAL into the main file and removes it first.
+        SqliteConnection.ClearAllPools();
+
         // Move current DB to a safety pre-restore folder
         var dbDirectory = Path.GetDirectoryName(_connectionFactory.DatabasePath)!;
         var preRestoreDir = Path.Combine(dbDirectory, "PreRestore");
@@ -84,8 +89,13 @@ public class BackupService
 
     public IReadOnlyList<BackupInfo> GetBackupHistory(string backupFolder)
     {
-        // Unlike CreateBackup and PruneBackups, this method applies no default folder. A blank or
-        // missing folder yields an empty list.
+        // A blank folder means the default one, as in CreateBackup and PruneBackups. A missing
+        // folder yields an empty list.
+        if (string.IsNullOrWhiteSpace(backupFolder))
+        {
+            backupFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JewelleryManager", "Backups");
+        }
+
         if (!Directory.Exists(backupFolder))
             return Array.Empty<BackupInfo>();
 
