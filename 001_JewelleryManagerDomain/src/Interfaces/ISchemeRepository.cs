@@ -21,6 +21,7 @@ public interface ISchemeRepository
 
     Task<IEnumerable<SchemeInstallment>> GetInstallmentsAsync(long schemeId);
     Task<long> CreateInstallmentAsync(SchemeInstallment installment);
+    Task UpdateInstallmentAsync(SchemeInstallment installment);
     /// <summary>
     /// Overdue and due are counted by separate calls, so callers should not add them assuming one
     /// includes the other.

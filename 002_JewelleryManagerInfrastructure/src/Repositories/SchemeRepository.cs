@@ -168,6 +168,27 @@ public class SchemeRepository : ISchemeRepository
     }
 
     /// <summary>
+    /// Records a payment on a scheduled instalment; the scheme, number and due date stay as first
+    /// inserted.
+    /// </summary>
+    public async Task UpdateInstallmentAsync(SchemeInstallment installment)
+    {
+        using var connection = _connectionFactory.CreateConnection();
+        const string sql = @"UPDATE SchemeInstallments SET
+                    PaidDate = @PaidDate, AmountReceived = @AmountReceived, PaymentMode = @PaymentMode,
+                    GoldRate = @GoldRate, GoldWeightEarned = @GoldWeightEarned, ReceiptNumber = @ReceiptNumber,
+                    ModifiedDate = datetime('now','localtime')
+                    WHERE Id = @Id;";
+        await connection.ExecuteAsync(sql, new
+        {
+            installment.Id,
+            PaidDate = installment.PaidDate?.ToString("yyyy-MM-dd"),
+            installment.AmountReceived, PaymentMode = (int)installment.PaymentMode,
+            installment.GoldRate, installment.GoldWeightEarned, installment.ReceiptNumber
+        });
+    }
+
+    /// <summary>
     /// Counts unpaid instalments whose due date is before today, on active schemes only.
     /// </summary>
     public async Task<int> GetOverdueInstallmentCountAsync()
