@@ -143,12 +143,12 @@ INSERT INTO ProductTags (
 
             foreach (var tag in tags)
             {
-                // Tag numbers here are generated one by one inside the loop; the service call does
-                // not take this transaction, so whether it sees numbers already inserted in this
-                // batch depends on that service.
+                // Tag numbers here are generated one by one inside the loop; the service reads the
+                // last number through this transaction, so it sees the numbers already inserted in
+                // this batch.
                 if (string.IsNullOrWhiteSpace(tag.TagNumber))
                 {
-                    tag.TagNumber = await _documentNumberService.GenerateNextNumberAsync("ProductTags", "TagNumber", "Format_ProductTag", "TAG-{YYYY}-{NUM:4}");
+                    tag.TagNumber = await _documentNumberService.GenerateNextNumberAsync("ProductTags", "TagNumber", "Format_ProductTag", "TAG-{YYYY}-{NUM:4}", transaction);
                 }
                 if (string.IsNullOrWhiteSpace(tag.Barcode))
                 {

@@ -1,6 +1,7 @@
 using Dapper;
 using JewelleryManager.Domain.Interfaces;
 using JewelleryManager.Infrastructure.Database;
+using System.Data;
 using System.Text.RegularExpressions;
 
 namespace JewelleryManager.Infrastructure.Services;
@@ -72,8 +73,9 @@ public class DocumentNumberService
     /// <summary>
     /// Generates the next document number based on the user-defined format string in settings.
     /// Supports tokens: <c>{YYYY}</c>, <c>{YY}</c>, <c>{MM}</c>, <c>{FY}</c>, <c>{FYYY}</c>, and <c>{NUM:N}</c>.
+    /// Given a transaction, the last number is read through it, so rows it has inserted count.
     /// </summary>
-    public async Task<string> GenerateNextNumberAsync(string tableName, string columnName, string settingKey, string defaultTemplate)
+    public async Task<string> GenerateNextNumberAsync(string tableName, string columnName, string settingKey, string defaultTemplate, IDbTransaction? transaction = null)
     {
         var formatString = await _settingsRepository.GetValueAsync(settingKey) ?? defaultTemplate;
         if (string.IsNullOrWhiteSpace(formatString))
@@ -130,7 +132,8 @@ public class DocumentNumberService
             }
         }
 
-        using var connection = _connectionFactory.CreateConnection();
+        using var ownConnection = transaction == null ? _connectionFactory.CreateConnection() : null;
+        var connection = transaction?.Connection ?? ownConnection!;
 
         // Find the most recent number matching this prefix (works even if the suffix contains digits)
         var table = QuoteIdentifier(tableName);
@@ -139,7 +142,7 @@ public class DocumentNumberService
         // Any prefix change, such as a new month or financial year, finds no match and restarts
         // the sequence at 1.
         var sql = $"SELECT {column} FROM {table} WHERE {column} LIKE @Prefix ORDER BY Id DESC LIMIT 1;";
-        var lastNumber = await connection.ExecuteScalarAsync<string>(sql, new { Prefix = prefix + "%" });
+        var lastNumber = await connection.ExecuteScalarAsync<string>(sql, new { Prefix = prefix + "%" }, transaction);
 
         int nextSeq = 1;
 
