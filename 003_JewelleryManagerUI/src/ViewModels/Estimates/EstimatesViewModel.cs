@@ -624,7 +624,7 @@ public partial class EstimatesViewModel : ObservableObject
             var shopName = await _settingsRepository.GetValueAsync("BusinessName") ?? "My Jewellery Shop";
             var shopAddress = await _settingsRepository.GetValueAsync("BusinessAddress") ?? "";
             var shopMobile = await _settingsRepository.GetValueAsync("BusinessMobile") ?? "";
-            var shopGstin = await _settingsRepository.GetValueAsync("BusinessGstin") ?? "";
+            var shopGstin = await _settingsRepository.GetValueAsync("BusinessGSTIN") ?? "";
             var config = await PrintTemplateConfig.LoadFromSettingsAsync(_settingsRepository);
 
             var doc = EstimatePrintDocument.CreateEstimateDocument(

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using JewelleryManager.Domain.Calculators;
 using JewelleryManager.Domain.Entities;
 using JewelleryManager.Domain.Enums;
 using JewelleryManager.Domain.Interfaces;
@@ -76,6 +77,20 @@ public partial class JewelleryTypesViewModel : ObservableObject
     /// Purity display data with factor information.
     /// </summary>
     public ObservableCollection<PurityDisplayInfo> PurityInfo { get; } = [];
+
+    public JewelleryTypesViewModel(IJewelleryItemRepository jewelleryItemRepository)
+    {
+        _jewelleryItemRepository = jewelleryItemRepository;
+
+        foreach (var purity in GoldPurities.Concat(SilverPurities))
+        {
+            var factor = PurityHelper.GetPurityFactor(purity);
+            PurityInfo.Add(new PurityDisplayInfo(PurityHelper.GetDisplayName(purity), $"{factor * 100:0.00}%", $"{factor:0.0000}"));
+        }
+
+        // Not awaited, so the list fills after construction returns; a failure shows in StatusMessage.
+        _ = LoadItemsAsync();
+    }
 
     /// <summary>
     /// Loads all jewellery types from the database.

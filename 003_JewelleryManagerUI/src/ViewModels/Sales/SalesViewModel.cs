@@ -101,6 +101,35 @@ public partial class SalesViewModel : ObservableObject
         PaymentMode.Wallet
     };
 
+    public SalesViewModel(
+        ISaleRepository saleRepository,
+        IEstimateRepository estimateRepository,
+        ICustomerRepository customerRepository,
+        IOldMetalPurchaseRepository oldMetalPurchaseRepository,
+        ISchemeRepository schemeRepository,
+        IStockLedgerRepository stockLedgerRepository,
+        IPaymentRepository paymentRepository,
+        IJewelleryItemRepository jewelleryItemRepository,
+        IMetalRateRepository metalRateRepository,
+        ISettingsRepository settingsRepository,
+        IProductTagRepository productTagRepository)
+    {
+        _saleRepository = saleRepository;
+        _estimateRepository = estimateRepository;
+        _customerRepository = customerRepository;
+        _oldMetalPurchaseRepository = oldMetalPurchaseRepository;
+        _schemeRepository = schemeRepository;
+        _stockLedgerRepository = stockLedgerRepository;
+        _paymentRepository = paymentRepository;
+        _jewelleryItemRepository = jewelleryItemRepository;
+        _metalRateRepository = metalRateRepository;
+        _settingsRepository = settingsRepository;
+        _productTagRepository = productTagRepository;
+
+        // Not awaited: settings, types and the list load after construction returns.
+        _ = InitializeAsync();
+    }
+
     private async Task InitializeAsync()
     {
         // A missing or unparsable setting keeps the 3% default.
@@ -687,7 +716,7 @@ public partial class SalesViewModel : ObservableObject
             var shopName = await _settingsRepository.GetValueAsync("BusinessName") ?? "My Jewellery Shop";
             var shopAddress = await _settingsRepository.GetValueAsync("BusinessAddress") ?? "";
             var shopMobile = await _settingsRepository.GetValueAsync("BusinessMobile") ?? "";
-            var shopGstin = await _settingsRepository.GetValueAsync("BusinessGstin") ?? "";
+            var shopGstin = await _settingsRepository.GetValueAsync("BusinessGSTIN") ?? "";
             var config = await PrintTemplateConfig.LoadFromSettingsAsync(_settingsRepository);
 
             var doc = EstimatePrintDocument.CreateSaleDocument(
