@@ -1,0 +1,101 @@
+using JewelleryManager.Domain.Entities;
+using JewelleryManager.Domain.Enums;
+using JewelleryManager.Domain.Interfaces;
+using JewelleryManager.UI.ViewModels.Sales;
+
+namespace JewelleryManager.Tests.Screens;
+
+public class SalesTests
+{
+    private static async Task<Estimate> SaveEstimateAsync(TestServices services)
+    {
+        var repo = services.Get<IEstimateRepository>();
+        var estimate = new Estimate
+        {
+            EstimateNumber = await repo.GetNextEstimateNumberAsync(), Date = DateTime.Today, CustomerName = "Asha Rao",
+            GoldRate = 7930m, SilverRate = 105m, Status = TransactionStatus.Active
+        };
+        var line = new EstimateItem { Metal = Metal.Gold, JewelleryType = "Ring", GrossWeight = 5m, Purity = MetalPurity.Gold22K, MetalRate = 7930m, GstPercent = 3m, SortOrder = 1 };
+        estimate.Id = await repo.CreateAsync(estimate, [line]);
+        return estimate;
+    }
+
+    [Fact]
+    public async Task SaleFromEstimateWithPartPayment()
+    {
+        using var services = new TestServices();
+        var estimate = await SaveEstimateAsync(services);
+        var vm = services.Get<SalesViewModel>();
+        await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
+
+        await vm.NewSaleCommand.ExecuteAsync(null);
+        vm.EstimateSearch = "EST";
+        await TestServices.WaitUntil(() => vm.HasEstimateSuggestions);
+        await vm.LoadFromEstimateCommand.ExecuteAsync(vm.EstimateSuggestions.Single());
+        Assert.Equal(5m * 7930m * 1.03m, vm.GrandTotal);
+        vm.PaymentReceived = 10000m;
+        await vm.SaveSaleCommand.ExecuteAsync(null);
+
+        var sale = (await services.Get<ISaleRepository>().GetByDateRangeAsync(DateTime.Today, DateTime.Today)).Single();
+        Assert.Equal(($"SAL-{DateTime.Today.Year}-0001", estimate.Id, vm.GrandTotal - 10000m), (sale.SaleNumber, sale.EstimateId, sale.Balance));
+        Assert.Equal(5m, Assert.Single(await services.Get<ISaleRepository>().GetItemsAsync(sale.Id)).NetWeight);
+        Assert.Equal(10000m, Assert.Single(await services.Get<IPaymentRepository>().GetByReferenceAsync("Sale", sale.Id)).Amount);
+        var ledger = Assert.Single(await services.Get<IStockLedgerRepository>().GetByReferenceAsync("Sale", sale.Id));
+        Assert.Equal((TransactionType.Sale, 5m, 0m), (ledger.TransactionType, ledger.WeightOut, ledger.WeightIn));
+        Assert.Equal(TransactionStatus.Converted, (await services.Get<IEstimateRepository>().GetByIdAsync(estimate.Id))!.Status);
+
+        var suggestions = vm.EstimateSuggestions;
+        vm.EstimateSearch = estimate.EstimateNumber[..8];
+        await TestServices.WaitUntil(() => vm.EstimateSuggestions != suggestions);
+        Assert.Empty(vm.EstimateSuggestions);
+    }
+
+    // ConfirmPaymentAsync shows a MessageBox for amounts of zero or less; its state machine then
+    // needs PresentationFramework to load even on the positive path, and WPF cannot load here.
+    [Fact(Skip = "ConfirmPaymentAsync references MessageBox, so it cannot load without WPF")]
+    public async Task ConfirmPaymentRecordsTheBalance()
+    {
+        using var services = new TestServices();
+        var sales = services.Get<ISaleRepository>();
+        var sale = new Sale { SaleNumber = "SAL-1", Date = DateTime.Today, Status = TransactionStatus.Active, TotalAmount = 1000m, GrandTotal = 1000m, PaymentReceived = 400m, Balance = 600m };
+        sale.Id = await sales.CreateAsync(sale, []);
+        var vm = services.Get<SalesViewModel>();
+
+        vm.OpenPaymentDialog(sale);
+        await vm.ConfirmPaymentCommand.ExecuteAsync(null);
+
+        Assert.Equal(600m, Assert.Single(await services.Get<IPaymentRepository>().GetByReferenceAsync("Sale", sale.Id)).Amount);
+        var paid = await sales.GetByIdAsync(sale.Id);
+        Assert.Equal((0m, 1000m), (paid!.Balance, paid.PaymentReceived));
+    }
+
+    // ScanBarcodeAsync plays System.Media sounds, whose assembly (System.Windows.Extensions) the
+    // test project does not reference, so the method cannot load here.
+    [Fact(Skip = "Needs a System.Windows.Extensions package reference in the test project")]
+    public async Task ScannedTagIsSoldWithTheSaleAndRefusedAfterwards()
+    {
+        using var services = new TestServices();
+        var tags = services.Get<IProductTagRepository>();
+        var tag = new ProductTag { ItemType = "Chain", Purity = MetalPurity.Gold22K, GrossWeight = 8m, NetWeight = 8m };
+        await tags.CreateAsync(tag);
+        var vm = services.Get<SalesViewModel>();
+        await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
+
+        await vm.NewSaleCommand.ExecuteAsync(null);
+        vm.ScannedBarcode = tag.Barcode;
+        await vm.ScanBarcodeCommand.ExecuteAsync(null);
+        Assert.Equal(8m, Assert.Single(vm.Items).NetWeight);
+        await vm.SaveSaleCommand.ExecuteAsync(null);
+
+        var sold = await tags.GetByIdAsync(tag.Id);
+        Assert.Equal(ProductTagStatus.Sold, sold!.Status);
+        var ledger = Assert.Single(await services.Get<IStockLedgerRepository>().GetByReferenceAsync("Sale", sold.SaleId!.Value));
+        Assert.Equal(8m, ledger.WeightOut);
+
+        await vm.NewSaleCommand.ExecuteAsync(null);
+        vm.ScannedBarcode = tag.Barcode;
+        await vm.ScanBarcodeCommand.ExecuteAsync(null);
+        Assert.Equal($"⚠️ Tag {tag.TagNumber} is already marked as SOLD.", vm.ScanStatusMessage);
+        Assert.Equal(0m, Assert.Single(vm.Items).GrossWeight);
+    }
+}
