@@ -217,8 +217,8 @@ public partial class CustomerStatementDialog : Window
             // not set.
             string shopName = await _settingsRepository.GetValueAsync("BusinessName") ?? "Sample Gold House";
             string shopAddress = await _settingsRepository.GetValueAsync("BusinessAddress") ?? "12 Market Street, Sample Town";
-            string shopPhone = await _settingsRepository.GetValueAsync("BusinessPhone") ?? "+00 00000 00000";
-            string? shopGst = await _settingsRepository.GetValueAsync("BusinessGst");
+            string shopPhone = await _settingsRepository.GetValueAsync("BusinessMobile") ?? "+00 00000 00000";
+            string? shopGst = await _settingsRepository.GetValueAsync("BusinessGSTIN");
 
             FlowDocument doc = StatementPrintDocument.CreateCustomerStatementDocument(
                 _currentStatement, shopName, shopAddress, shopPhone, shopGst);
