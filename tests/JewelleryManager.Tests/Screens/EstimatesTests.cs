@@ -58,9 +58,7 @@ public class EstimatesTests
         Assert.Equal(2, (await repo.GetItemsAsync(saved.Id)).Count());
     }
 
-    // ScanBarcodeAsync plays System.Media sounds, whose assembly (System.Windows.Extensions) the
-    // test project does not reference, so the method cannot load here.
-    [Fact(Skip = "Needs a System.Windows.Extensions package reference in the test project")]
+    [Fact]
     public async Task ScanningAddsStockedTagAndRefusesUnknownBarcode()
     {
         using var services = new TestServices();

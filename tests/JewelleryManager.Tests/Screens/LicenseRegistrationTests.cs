@@ -22,9 +22,7 @@ public class LicenseRegistrationTests
         Assert.True(closedWith);
     }
 
-    // ActivateLicenseAsync shows a MessageBox on success; its state machine then needs
-    // PresentationFramework to load even on these refusal paths, and WPF cannot load here.
-    [Theory(Skip = "ActivateLicenseAsync references MessageBox, so it cannot load without WPF")]
+    [Theory]
     [InlineData(" ", "Please paste or enter your license key.")]
     [InlineData("not-a-key", "✖ Activation failed: Invalid license key structure.")]
     public async Task EmptyOrMalformedKeyIsRefused(string key, string message)

@@ -41,7 +41,7 @@ public class SalesTests
         Assert.Equal(5m, Assert.Single(await services.Get<ISaleRepository>().GetItemsAsync(sale.Id)).NetWeight);
         Assert.Equal(10000m, Assert.Single(await services.Get<IPaymentRepository>().GetByReferenceAsync("Sale", sale.Id)).Amount);
         var ledger = Assert.Single(await services.Get<IStockLedgerRepository>().GetByReferenceAsync("Sale", sale.Id));
-        Assert.Equal((TransactionType.Sale, 5m, 0m), (ledger.TransactionType, ledger.WeightOut, ledger.WeightIn));
+        Assert.Equal((TransactionType.Sale, 5m, 4.584m, 0m), (ledger.TransactionType, ledger.WeightOut, ledger.FineWeightOut, ledger.WeightIn));
         Assert.Equal(TransactionStatus.Converted, (await services.Get<IEstimateRepository>().GetByIdAsync(estimate.Id))!.Status);
 
         var suggestions = vm.EstimateSuggestions;
@@ -50,9 +50,7 @@ public class SalesTests
         Assert.Empty(vm.EstimateSuggestions);
     }
 
-    // ConfirmPaymentAsync shows a MessageBox for amounts of zero or less; its state machine then
-    // needs PresentationFramework to load even on the positive path, and WPF cannot load here.
-    [Fact(Skip = "ConfirmPaymentAsync references MessageBox, so it cannot load without WPF")]
+    [Fact]
     public async Task ConfirmPaymentRecordsTheBalance()
     {
         using var services = new TestServices();
@@ -69,9 +67,7 @@ public class SalesTests
         Assert.Equal((0m, 1000m), (paid!.Balance, paid.PaymentReceived));
     }
 
-    // ScanBarcodeAsync plays System.Media sounds, whose assembly (System.Windows.Extensions) the
-    // test project does not reference, so the method cannot load here.
-    [Fact(Skip = "Needs a System.Windows.Extensions package reference in the test project")]
+    [Fact]
     public async Task ScannedTagIsSoldWithTheSaleAndRefusedAfterwards()
     {
         using var services = new TestServices();

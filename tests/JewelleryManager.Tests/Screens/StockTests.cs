@@ -26,7 +26,7 @@ public class StockTests
         await services.Get<IStockLedgerRepository>().CreateAsync(new StockLedger
         {
             TransactionDate = DateTime.Today, Metal = Metal.Gold, Purity = MetalPurity.Gold22K,
-            TransactionType = TransactionType.Sale, ReferenceType = "Sale", ReferenceId = saleId, WeightOut = 3.5m,
+            TransactionType = TransactionType.Sale, ReferenceType = "Sale", ReferenceId = saleId, WeightOut = 3.5m, FineWeightOut = 3.208m,
         });
 
         var stock = services.Get<StockViewModel>();
@@ -44,8 +44,8 @@ public class StockTests
         Assert.Equal(Enum.GetValues<MetalPurity>().Length, stock.StockItems.Count);
         Assert.Equal(6.5m, stock.StockItems.Single(i => i.Purity == MetalPurity.Gold22K).CurrentWeight);
         Assert.Equal(0m, stock.StockItems.Single(i => i.Purity == MetalPurity.Gold24K).CurrentWeight);
-        // The purchase records fine weight (10 × 0.9167); the sale row, as the sales screen writes it, has none.
-        Assert.Equal(9.167m, stock.GoldFineStock);
+        // Fine weight in from the purchase (10 × 0.9167) less the sale's (3.5 × 0.9167).
+        Assert.Equal(5.959m, stock.GoldFineStock);
         Assert.Equal(0m, stock.SilverFineStock);
     }
 

@@ -153,6 +153,21 @@ namespace JewelleryManager.UI.ViewModels.Licensing
             }
         }
 
+        // Kept out of ActivateLicenseAsync so that its state machine loads where WPF does not.
+        private static void ShowActivatedMessage(LicenseValidationResult result)
+        {
+            System.Diagnostics.Debug.Assert(result.Payload != null);
+            System.Windows.MessageBox.Show(
+                $"Commercial License successfully activated!\n\n" +
+                $"• Registered To: {result.Payload.CustomerName}\n" +
+                $"• Edition: {result.Payload.Edition}\n" +
+                $"• Validity: {(result.Payload.IsPerpetual ? "Lifetime Perpetual" : $"Expires on {result.Payload.ExpiryDate:dd MMM yyyy}")}\n\n" +
+                $"Welcome to Jewellery Manager POS & ERP!",
+                "License Activated",
+                System.Windows.MessageBoxButton.OK,
+                System.Windows.MessageBoxImage.Information);
+        }
+
         [RelayCommand]
         private async Task ActivateLicenseAsync()
         {
@@ -180,15 +195,7 @@ namespace JewelleryManager.UI.ViewModels.Licensing
                     // state rather than from this result alone.
                     await LoadLicenseStateAsync();
 
-                    System.Windows.MessageBox.Show(
-                        $"Commercial License successfully activated!\n\n" +
-                        $"• Registered To: {result.Payload.CustomerName}\n" +
-                        $"• Edition: {result.Payload.Edition}\n" +
-                        $"• Validity: {(result.Payload.IsPerpetual ? "Lifetime Perpetual" : $"Expires on {result.Payload.ExpiryDate:dd MMM yyyy}")}\n\n" +
-                        $"Welcome to Jewellery Manager POS & ERP!",
-                        "License Activated",
-                        System.Windows.MessageBoxButton.OK,
-                        System.Windows.MessageBoxImage.Information);
+                    ShowActivatedMessage(result);
 
                     // MessageBox.Show blocks until OK is pressed, so the dialog closes only after
                     // the user has seen the confirmation.

@@ -531,6 +531,7 @@ public partial class SalesViewModel : ObservableObject
                         ReferenceId = saleId,
                         WeightIn = 0m,
                         WeightOut = item.NetWeight,
+                        FineWeightOut = Domain.Calculators.MetalCalculator.CalculateFineWeight(item.NetWeight, item.Purity),
                         Remarks = $"Sale {SaleNumber} - {item.JewelleryType}"
                     });
                 }
@@ -602,7 +603,7 @@ public partial class SalesViewModel : ObservableObject
 
         if (PaymentAmount <= 0)
         {
-            MessageBox.Show("Payment amount must be greater than zero.", "Invalid Amount", MessageBoxButton.OK, MessageBoxImage.Warning);
+            ShowInvalidAmountMessage();
             return;
         }
 
@@ -648,6 +649,12 @@ public partial class SalesViewModel : ObservableObject
         {
             IsLoading = false;
         }
+    }
+
+    // Kept out of ConfirmPaymentAsync so that its state machine loads where WPF does not.
+    private static void ShowInvalidAmountMessage()
+    {
+        MessageBox.Show("Payment amount must be greater than zero.", "Invalid Amount", MessageBoxButton.OK, MessageBoxImage.Warning);
     }
 
     // ---- Print Invoice Row ----
