@@ -341,8 +341,8 @@ public partial class SalesViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Gold rates are scaled from GoldRate by carat ratio over 22, so GoldRate serves as the Fine99
-    /// rate. With GoldRate 6600, Fine999 gives 7200.00, Standard91_6 gives 6000.00 and K18_75 gives
+    /// Gold rates are scaled from GoldRate by carat ratio over 22, so GoldRate serves as the Gold22K
+    /// rate. With GoldRate 6600, Gold24K gives 7200.00, Gold20K gives 6000.00 and Gold18K gives
     /// 5400.00. Any other gold purity falls back to GoldRate unchanged.
     /// </summary>
     public decimal GetRateForMetalPurity(Metal metal, MetalPurity purity)
