@@ -151,54 +151,8 @@ public partial class App : System.Windows.Application
     private void ConfigureServices(HostBuilderContext context, IServiceCollection services)
     {
         
-        // Database & Infrastructure
-        services.AddSingleton<IDbConnectionFactory, SqliteConnectionFactory>();
-        services.AddSingleton<DatabaseInitializer>();
-        
-        // Repositories
-        services.AddSingleton<ICustomerRepository, CustomerRepository>();
-        services.AddSingleton<IMetalRateRepository, MetalRateRepository>();
-        services.AddSingleton<ISettingsRepository, SettingsRepository>();
-        services.AddSingleton<IJewelleryItemRepository, JewelleryItemRepository>();
-        services.AddSingleton<IEstimateRepository, EstimateRepository>();
-        services.AddSingleton<ISaleRepository, SaleRepository>();
-        services.AddSingleton<IProductTagRepository, ProductTagRepository>();
-        services.AddSingleton<IOldMetalPurchaseRepository, OldMetalPurchaseRepository>();
-        services.AddSingleton<IMaintenanceRepository, MaintenanceRepository>();
-        services.AddSingleton<ISchemeRepository, SchemeRepository>();
-        services.AddSingleton<IStockLedgerRepository, StockLedgerRepository>();
-        services.AddSingleton<IStockValidationRepository, StockValidationRepository>();
-        services.AddSingleton<IDayClosingRepository, DayClosingRepository>();
-        services.AddSingleton<IPaymentRepository, PaymentRepository>();
-        
-        // Services
-        services.AddSingleton<BackupService>();
-        services.AddSingleton<DocumentNumberService>();
-        services.AddSingleton<ILicenseService, LicenseService>();
-        services.AddSingleton<IThemeService, ThemeService>();
-        services.AddSingleton<IStatementValidationService, StatementValidationService>();
-        
-        // Navigation
-        services.AddSingleton<INavigationService, NavigationService>();
-        
-        // ViewModels
-        services.AddTransient<MainViewModel>();
-        services.AddTransient<DashboardViewModel>();
-        services.AddTransient<SettingsViewModel>();
-        services.AddTransient<CustomersViewModel>();
-        services.AddTransient<MetalRatesViewModel>();
-        services.AddTransient<JewelleryTypesViewModel>();
-        services.AddTransient<EstimatesViewModel>();
-        services.AddTransient<SalesViewModel>();
-        services.AddTransient<ProductTagsViewModel>();
-        services.AddTransient<OldMetalViewModel>();
-        services.AddTransient<MaintenanceViewModel>();
-        services.AddTransient<SchemesViewModel>();
-        services.AddTransient<StockViewModel>();
-        services.AddTransient<ReportsViewModel>();
-        services.AddTransient<AboutViewModel>();
-        services.AddTransient<LicenseRegistrationViewModel>();
-        
+        services.AddAppServices();
+
         // Views
         services.AddSingleton<MainWindow>();
         services.AddTransient<LicenseRegistrationWindow>();
