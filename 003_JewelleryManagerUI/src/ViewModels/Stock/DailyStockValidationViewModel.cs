@@ -37,6 +37,7 @@ namespace JewelleryManager.UI.ViewModels.Stock
         /// Staff edit this value, so it raises change notifications for the bound entry field.
         /// </summary>
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(Difference))]
         private decimal _physicalWeight;
 
         [ObservableProperty]
