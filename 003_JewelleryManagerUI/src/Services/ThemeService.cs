@@ -59,6 +59,12 @@ namespace JewelleryManager.UI.Services
                 SetBrush(app_res, "App.Brush.NavBackground", "#0F172A");         // Slate 900
                 SetBrush(app_res, "App.Brush.TextPrimary", "#F8FAFC");           // Slate 50
                 SetBrush(app_res, "App.Brush.TextSecondary", "#94A3B8");         // Slate 400
+                // The surface keys the views and dialogs read.
+                SetBrush(app_res, "App.Brush.Canvas", "#0F172A");                // Slate 900
+                SetBrush(app_res, "App.Brush.Surface", "#1E293B");               // Slate 800
+                SetBrush(app_res, "App.Brush.SurfaceAlt", "#273449");
+                SetBrush(app_res, "App.Brush.Border", "#334155");                // Slate 700
+                SetBrush(app_res, "App.Brush.TextMuted", "#64748B");             // Slate 500
 
                 // Gold rate card dark
                 SetBrush(app_res, "App.Brush.RateCardGold.Background", "#1C1917"); // Stone 900
@@ -88,6 +94,12 @@ namespace JewelleryManager.UI.Services
                 SetBrush(app_res, "App.Brush.NavBackground", "#0F172A");         // Slate 900
                 SetBrush(app_res, "App.Brush.TextPrimary", "#0F172A");           // Slate 900
                 SetBrush(app_res, "App.Brush.TextSecondary", "#64748B");         // Slate 500
+                // The surface keys the views and dialogs read.
+                SetBrush(app_res, "App.Brush.Canvas", "#F1F5F9");                // Slate 100
+                SetBrush(app_res, "App.Brush.Surface", "#FFFFFF");               // White
+                SetBrush(app_res, "App.Brush.SurfaceAlt", "#F8FAFC");            // Slate 50
+                SetBrush(app_res, "App.Brush.Border", "#E2E8F0");                // Slate 200
+                SetBrush(app_res, "App.Brush.TextMuted", "#94A3B8");             // Slate 400
 
                 // Gold rate card light
                 SetBrush(app_res, "App.Brush.RateCardGold.Background", "#FFFBEB"); // Amber 50
