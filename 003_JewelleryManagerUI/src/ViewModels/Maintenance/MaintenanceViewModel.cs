@@ -11,10 +11,9 @@ using MaintenanceJob = JewelleryManager.Domain.Entities.Maintenance;
 
 namespace JewelleryManager.UI.ViewModels.Maintenance;
 
-public partial class MaintenanceViewModel : ObservableObject
+public partial class MaintenanceViewModel : CustomerSearchViewModel
 {
     private readonly IMaintenanceRepository _maintenanceRepository;
-    private readonly ICustomerRepository _customerRepository;
     private readonly IStockLedgerRepository _stockLedgerRepository;
     private readonly BackupService _backupService;
     private readonly ISettingsRepository _settingsRepository;
@@ -35,10 +34,6 @@ public partial class MaintenanceViewModel : ObservableObject
 
     // Entry fields
     [ObservableProperty] private string _maintenanceNumber = string.Empty;
-    [ObservableProperty] private string _customerName = string.Empty;
-    [ObservableProperty] private long? _customerId;
-    [ObservableProperty] private string _customerSearch = string.Empty;
-    [ObservableProperty] private ObservableCollection<Customer> _customerSuggestions = [];
     [ObservableProperty] private string _jewelleryDescription = string.Empty;
     [ObservableProperty] private Metal _metal = Metal.Gold;
     [ObservableProperty] private MetalPurity _purity = MetalPurity.Gold22K;
@@ -72,9 +67,9 @@ public partial class MaintenanceViewModel : ObservableObject
         IStockLedgerRepository stockLedgerRepository,
         BackupService backupService,
         ISettingsRepository settingsRepository)
+        : base(customerRepository)
     {
         _maintenanceRepository = maintenanceRepository;
-        _customerRepository = customerRepository;
         _stockLedgerRepository = stockLedgerRepository;
         _backupService = backupService;
         _settingsRepository = settingsRepository;
@@ -82,8 +77,6 @@ public partial class MaintenanceViewModel : ObservableObject
         _ = LoadJobsAsync();
         _ = LoadBackupsAsync();
     }
-
-    partial void OnCustomerSearchChanged(string value) => _ = SearchCustomersAsync();
 
     partial void OnMetalChanged(Metal value)
     {
@@ -99,27 +92,6 @@ public partial class MaintenanceViewModel : ObservableObject
     {
         TotalCharge = LabourCharge + OtherCharges;
         Balance = TotalCharge - Advance;
-    }
-
-    private async Task SearchCustomersAsync()
-    {
-        if (string.IsNullOrWhiteSpace(CustomerSearch) || CustomerSearch.Length < 2)
-        {
-            CustomerSuggestions.Clear();
-            return;
-        }
-        var results = await _customerRepository.SearchAsync(CustomerSearch);
-        CustomerSuggestions = new ObservableCollection<Customer>(results);
-    }
-
-    [RelayCommand]
-    private void SelectCustomer(Customer? customer)
-    {
-        if (customer is null) return;
-        CustomerId = customer.Id;
-        CustomerName = customer.Name;
-        CustomerSearch = customer.Name;
-        CustomerSuggestions.Clear();
     }
 
     [RelayCommand]

@@ -8,10 +8,9 @@ using System.Collections.ObjectModel;
 
 namespace JewelleryManager.UI.ViewModels.OldMetal;
 
-public partial class OldMetalViewModel : ObservableObject
+public partial class OldMetalViewModel : CustomerSearchViewModel
 {
     private readonly IOldMetalPurchaseRepository _purchaseRepository;
-    private readonly ICustomerRepository _customerRepository;
     private readonly IMetalRateRepository _metalRateRepository;
     private readonly IStockLedgerRepository _stockLedgerRepository;
 
@@ -33,10 +32,6 @@ public partial class OldMetalViewModel : ObservableObject
     // Entry fields
     [ObservableProperty] private string _purchaseNumber = string.Empty;
     [ObservableProperty] private DateTime _purchaseDate = DateTime.Today;
-    [ObservableProperty] private string _customerName = string.Empty;
-    [ObservableProperty] private long? _customerId;
-    [ObservableProperty] private string _customerSearch = string.Empty;
-    [ObservableProperty] private ObservableCollection<Customer> _customerSuggestions = [];
     [ObservableProperty] private Metal _metal = Metal.Gold;
     [ObservableProperty] private string _itemDescription = string.Empty;
     [ObservableProperty] private decimal _grossWeight;
@@ -64,20 +59,14 @@ public partial class OldMetalViewModel : ObservableObject
         ICustomerRepository customerRepository,
         IMetalRateRepository metalRateRepository,
         IStockLedgerRepository stockLedgerRepository)
+        : base(customerRepository)
     {
         _purchaseRepository = purchaseRepository;
-        _customerRepository = customerRepository;
         _metalRateRepository = metalRateRepository;
         _stockLedgerRepository = stockLedgerRepository;
         // Starts without awaiting. Load errors surface through StatusMessage.
         _ = LoadPurchasesAsync();
     }
-
-    /// <summary>
-    /// Every edit to the search text starts a lookup. Text under two characters clears the
-    /// suggestions instead.
-    /// </summary>
-    partial void OnCustomerSearchChanged(string value) => _ = SearchCustomersAsync();
 
     partial void OnMetalChanged(Metal value)
     {
@@ -93,27 +82,6 @@ public partial class OldMetalViewModel : ObservableObject
     partial void OnPurityChanged(MetalPurity value) => Recalculate();
     partial void OnMetalRateChanged(decimal value) => Recalculate();
     partial void OnDeductionPercentChanged(decimal value) => Recalculate();
-
-    private async Task SearchCustomersAsync()
-    {
-        if (string.IsNullOrWhiteSpace(CustomerSearch) || CustomerSearch.Length < 2)
-        {
-            CustomerSuggestions.Clear();
-            return;
-        }
-        var results = await _customerRepository.SearchAsync(CustomerSearch);
-        CustomerSuggestions = new ObservableCollection<Customer>(results);
-    }
-
-    [RelayCommand]
-    private void SelectCustomer(Customer? customer)
-    {
-        if (customer is null) return;
-        CustomerId = customer.Id;
-        CustomerName = customer.Name;
-        CustomerSearch = customer.Name;
-        CustomerSuggestions.Clear();
-    }
 
     private async Task LoadRateForMetalAsync()
     {

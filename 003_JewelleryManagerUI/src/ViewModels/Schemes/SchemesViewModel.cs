@@ -8,10 +8,9 @@ using System.Collections.ObjectModel;
 
 namespace JewelleryManager.UI.ViewModels.Schemes;
 
-public partial class SchemesViewModel : ObservableObject
+public partial class SchemesViewModel : CustomerSearchViewModel
 {
     private readonly ISchemeRepository _schemeRepository;
-    private readonly ICustomerRepository _customerRepository;
     private readonly IMetalRateRepository _metalRateRepository;
 
     [ObservableProperty] private bool _isLoading;
@@ -28,11 +27,6 @@ public partial class SchemesViewModel : ObservableObject
     [ObservableProperty] private int _dueTodayCount;
     [ObservableProperty] private int _overdueCount;
 
-    // Customer picked by search
-    [ObservableProperty] private string _customerName = string.Empty;
-    [ObservableProperty] private long? _customerId;
-    [ObservableProperty] private string _customerSearch = string.Empty;
-    [ObservableProperty] private ObservableCollection<Customer> _customerSuggestions = [];
 
     // New scheme fields
     [ObservableProperty] private string _schemeNumber = string.Empty;
@@ -54,15 +48,13 @@ public partial class SchemesViewModel : ObservableObject
         ISchemeRepository schemeRepository,
         ICustomerRepository customerRepository,
         IMetalRateRepository metalRateRepository)
+        : base(customerRepository)
     {
         _schemeRepository = schemeRepository;
-        _customerRepository = customerRepository;
         _metalRateRepository = metalRateRepository;
         // Starts without awaiting. Load errors surface through StatusMessage.
         _ = LoadSchemesAsync();
     }
-
-    partial void OnCustomerSearchChanged(string value) => _ = SearchCustomersAsync();
 
     /// <summary>
     /// A newly selected scheme offers its instalment amount and the latest 22K rate for payment.
@@ -75,27 +67,6 @@ public partial class SchemesViewModel : ObservableObject
 
     partial void OnPaymentAmountChanged(decimal value) => RecalculatePaymentWeight();
     partial void OnPaymentGoldRateChanged(decimal value) => RecalculatePaymentWeight();
-
-    private async Task SearchCustomersAsync()
-    {
-        if (string.IsNullOrWhiteSpace(CustomerSearch) || CustomerSearch.Length < 2)
-        {
-            CustomerSuggestions.Clear();
-            return;
-        }
-        var results = await _customerRepository.SearchAsync(CustomerSearch);
-        CustomerSuggestions = new ObservableCollection<Customer>(results);
-    }
-
-    [RelayCommand]
-    private void SelectCustomer(Customer? customer)
-    {
-        if (customer is null) return;
-        CustomerId = customer.Id;
-        CustomerName = customer.Name;
-        CustomerSearch = customer.Name;
-        CustomerSuggestions.Clear();
-    }
 
     private async Task<decimal> GetLatestGoldRateAsync()
     {
