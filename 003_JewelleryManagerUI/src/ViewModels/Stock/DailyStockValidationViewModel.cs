@@ -78,25 +78,19 @@ namespace JewelleryManager.UI.ViewModels.Stock
         }
 
         /// <summary>
-        /// One entry per purity; the physical weight starts at the system weight, so an entry left
-        /// untouched saves with no difference.
+        /// One entry per stock row; the physical weight starts at the system weight, so an entry
+        /// left untouched saves with no difference.
         /// </summary>
-        public async Task LoadAsync()
+        public async Task LoadAsync(IEnumerable<StockSummaryItem> stock)
         {
-            var entries = new ObservableCollection<ValidationEntry>();
-            foreach (var purity in Enum.GetValues<MetalPurity>())
+            var entries = new ObservableCollection<ValidationEntry>(stock.Select(item => new ValidationEntry
             {
-                var metal = PurityHelper.GetMetal(purity);
-                var weight = await _stockLedgerRepository.GetCurrentStockAsync(metal, purity);
-                entries.Add(new ValidationEntry
-                {
-                    Metal = metal,
-                    Purity = purity,
-                    PurityName = PurityHelper.GetDisplayName(purity),
-                    SystemWeight = weight,
-                    PhysicalWeight = weight,
-                });
-            }
+                Metal = item.Metal,
+                Purity = item.Purity,
+                PurityName = item.PurityName,
+                SystemWeight = item.CurrentWeight,
+                PhysicalWeight = item.CurrentWeight,
+            }));
             Entries = entries;
             IsValidationCompleted = await _stockValidationRepository.IsValidationCompletedAsync(DateTime.Today);
             IsDayClosed = await _dayClosingRepository.IsDayClosedAsync(DateTime.Today);
@@ -161,7 +155,6 @@ namespace JewelleryManager.UI.ViewModels.Stock
                     await _dayClosingRepository.UpdateAsync(closing);
                 }
 
-                await LoadAsync();
                 await _afterSave();
                 StatusMessage = $"Stock validation saved; {adjustments} adjustment(s) posted.";
             }

@@ -32,8 +32,8 @@ public partial class StockViewModel : ObservableObject
         IDayClosingRepository dayClosingRepository)
     {
         _stockLedgerRepository = stockLedgerRepository;
-        // A saved validation posts adjustments, so the stock figures are reloaded after it.
-        Validation = new DailyStockValidationViewModel(stockLedgerRepository, stockValidationRepository, dayClosingRepository, LoadStockAsync);
+        // A saved validation posts adjustments, so the stock figures and its entries are reloaded after it.
+        Validation = new DailyStockValidationViewModel(stockLedgerRepository, stockValidationRepository, dayClosingRepository, LoadStockAndValidationAsync);
         // Starts without awaiting. Load errors surface through StatusMessage.
         _ = RefreshAsync();
     }
@@ -44,9 +44,8 @@ public partial class StockViewModel : ObservableObject
         IsLoading = true;
         try
         {
-            await LoadStockAsync();
+            await LoadStockAndValidationAsync();
             await LoadLedgerAsync();
-            await Validation.LoadAsync();
         }
         catch (Exception ex) { StatusMessage = $"Error: {ex.Message}"; }
         finally { IsLoading = false; }
@@ -72,6 +71,15 @@ public partial class StockViewModel : ObservableObject
         StockItems = items;
         GoldFineStock = await _stockLedgerRepository.GetCurrentFineStockAsync(Metal.Gold);
         SilverFineStock = await _stockLedgerRepository.GetCurrentFineStockAsync(Metal.Silver);
+    }
+
+    /// <summary>
+    /// The day's validation entries are taken from the stock rows just loaded.
+    /// </summary>
+    private async Task LoadStockAndValidationAsync()
+    {
+        await LoadStockAsync();
+        await Validation.LoadAsync(StockItems);
     }
 
     [RelayCommand]
