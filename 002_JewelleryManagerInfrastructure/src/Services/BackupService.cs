@@ -65,11 +65,6 @@ public class BackupService
 
         Logger.Information("Restoring from {BackupPath}", backupPath);
 
-        // The database runs in WAL mode and pooled connections keep it open, so recent changes may
-        // sit only in the -wal file, which would be replayed over the restored copy. Closing the
-        // pooled connections checkpoints the WAL into the main file and removes it first.
-        SqliteConnection.ClearAllPools();
-
         // Move current DB to a safety pre-restore folder
         var dbDirectory = Path.GetDirectoryName(_connectionFactory.DatabasePath)!;
         var preRestoreDir = Path.Combine(dbDirectory, "PreRestore");
@@ -79,10 +74,21 @@ public class BackupService
         // "PreRestore_" name, so neither GetBackupHistory nor PruneBackups ever lists or deletes
         // it.
         var safetyBackup = Path.Combine(preRestoreDir, $"PreRestore_{DateTime.Now:yyyy-MM-dd_HHmmss}.db");
-        File.Copy(_connectionFactory.DatabasePath, safetyBackup, true);
+        // Both copies go through the SQLite backup API, as CreateBackup does: the database runs in
+        // WAL mode with pooled connections open, so a plain file copy would miss changes still in
+        // the -wal file, and that file would be replayed over the restored pages.
+        using var liveConnection = new SqliteConnection($"Data Source={_connectionFactory.DatabasePath}");
+        liveConnection.Open();
+        using (var safetyConnection = new SqliteConnection($"Data Source={safetyBackup}"))
+        {
+            safetyConnection.Open();
+            liveConnection.BackupDatabase(safetyConnection);
+        }
 
         // Restore from backup
-        File.Copy(backupPath, _connectionFactory.DatabasePath, true);
+        using var backupConnection = new SqliteConnection($"Data Source={backupPath}");
+        backupConnection.Open();
+        backupConnection.BackupDatabase(liveConnection);
 
         Logger.Information("Database restored from {BackupPath}. Safety backup at {SafetyPath}", backupPath, safetyBackup);
     }
