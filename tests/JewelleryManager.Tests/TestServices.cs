@@ -48,8 +48,14 @@ public sealed class TestServices : IDisposable
 
     public void Dispose()
     {
+        // Only this database's pool is cleared: clearing every pool would close, and so checkpoint,
+        // idle connections of tests running alongside, which can make their backups find the
+        // database busy.
+        using (var connection = (SqliteConnection)Get<IDbConnectionFactory>().CreateConnection())
+        {
+            SqliteConnection.ClearPool(connection);
+        }
         Provider.Dispose();
-        SqliteConnection.ClearAllPools();
         try
         {
             Directory.Delete(Folder, true);
