@@ -1,3 +1,4 @@
+using JewelleryManager.Application.Interfaces;
 using JewelleryManager.Domain.Entities;
 using JewelleryManager.Domain.Enums;
 using JewelleryManager.Domain.Interfaces;
@@ -7,12 +8,12 @@ namespace JewelleryManager.Tests.Screens;
 
 public class SalesTests
 {
-    private static async Task<Estimate> SaveEstimateAsync(TestServices services)
+    private static async Task<Estimate> SaveEstimateAsync(TestServices services, long? customerId = null)
     {
         var repo = services.Get<IEstimateRepository>();
         var estimate = new Estimate
         {
-            EstimateNumber = await repo.GetNextEstimateNumberAsync(), Date = DateTime.Today, CustomerName = "Asha Rao",
+            EstimateNumber = await repo.GetNextEstimateNumberAsync(), Date = DateTime.Today, CustomerName = "Asha Rao", CustomerId = customerId,
             GoldRate = 7930m, SilverRate = 105m, Status = TransactionStatus.Active
         };
         var line = new EstimateItem { Metal = Metal.Gold, JewelleryType = "Ring", GrossWeight = 5m, Purity = MetalPurity.Gold22K, MetalRate = 7930m, GstPercent = 3m, SortOrder = 1 };
@@ -48,6 +49,29 @@ public class SalesTests
         vm.EstimateSearch = estimate.EstimateNumber[..8];
         await TestServices.WaitUntil(() => vm.EstimateSuggestions != suggestions);
         Assert.Empty(vm.EstimateSuggestions);
+    }
+
+    [Fact]
+    public async Task CustomerStatementCountsThePaymentsOfTheSale()
+    {
+        using var services = new TestServices();
+        var customerId = await services.Get<ICustomerRepository>().CreateAsync(new Customer { CustomerCode = "C1", Name = "Asha Rao", Mobile = "9000000001" });
+        await SaveEstimateAsync(services, customerId);
+        var vm = services.Get<SalesViewModel>();
+        await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
+
+        await vm.NewSaleCommand.ExecuteAsync(null);
+        vm.EstimateSearch = "EST";
+        await TestServices.WaitUntil(() => vm.HasEstimateSuggestions);
+        await vm.LoadFromEstimateCommand.ExecuteAsync(vm.EstimateSuggestions.Single());
+        vm.PaymentReceived = 10000m;
+        await vm.SaveSaleCommand.ExecuteAsync(null);
+        vm.OpenPaymentDialog(vm.Sales.Single());
+        await vm.ConfirmPaymentCommand.ExecuteAsync(null);
+
+        var sale = vm.Sales.Single();
+        var statement = await services.Get<IStatementValidationService>().GenerateCustomerStatementAsync(customerId, DateTime.Today, DateTime.Today);
+        Assert.Equal((sale.GrandTotal, 0m, 0m), (statement.TotalCredits, statement.ClosingBalance, sale.Balance));
     }
 
     [Fact]

@@ -509,6 +509,7 @@ public partial class SalesViewModel : ObservableObject
                 {
                     TransactionRefType = "Sale",
                     ReferenceId = saleId,
+                    CustomerId = CustomerId,
                     PaymentMode = PaymentMode,
                     Amount = PaymentReceived,
                     PaymentDate = SaleDate
@@ -615,6 +616,7 @@ public partial class SalesViewModel : ObservableObject
             {
                 TransactionRefType = "Sale",
                 ReferenceId = PaymentSale.Id,
+                CustomerId = PaymentSale.CustomerId,
                 PaymentMode = SelectedPaymentMode,
                 Amount = PaymentAmount,
                 PaymentDate = DateTime.Today,
