@@ -8,7 +8,7 @@ namespace JewelleryManager.Tests.Screens;
 
 public class SalesTests
 {
-    private static async Task<Estimate> SaveEstimateAsync(TestServices services, long? customerId = null)
+    private static async Task<(Estimate, SalesViewModel)> BillEstimateAsync(TestServices services, long? customerId = null)
     {
         var repo = services.Get<IEstimateRepository>();
         var estimate = new Estimate
@@ -18,21 +18,21 @@ public class SalesTests
         };
         var line = new EstimateItem { Metal = Metal.Gold, JewelleryType = "Ring", GrossWeight = 5m, Purity = MetalPurity.Gold22K, MetalRate = 7930m, GstPercent = 3m, SortOrder = 1 };
         estimate.Id = await repo.CreateAsync(estimate, [line]);
-        return estimate;
+
+        var vm = services.Get<SalesViewModel>();
+        await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
+        await vm.NewSaleCommand.ExecuteAsync(null);
+        vm.EstimateSearch = "EST";
+        await TestServices.WaitUntil(() => vm.HasEstimateSuggestions);
+        await vm.LoadFromEstimateCommand.ExecuteAsync(vm.EstimateSuggestions.Single());
+        return (estimate, vm);
     }
 
     [Fact]
     public async Task SaleFromEstimateWithPartPayment()
     {
         using var services = new TestServices();
-        var estimate = await SaveEstimateAsync(services);
-        var vm = services.Get<SalesViewModel>();
-        await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
-
-        await vm.NewSaleCommand.ExecuteAsync(null);
-        vm.EstimateSearch = "EST";
-        await TestServices.WaitUntil(() => vm.HasEstimateSuggestions);
-        await vm.LoadFromEstimateCommand.ExecuteAsync(vm.EstimateSuggestions.Single());
+        var (estimate, vm) = await BillEstimateAsync(services);
         Assert.Equal(5m * 7930m * 1.03m, vm.GrandTotal);
         vm.PaymentReceived = 10000m;
         await vm.SaveSaleCommand.ExecuteAsync(null);
@@ -56,14 +56,7 @@ public class SalesTests
     {
         using var services = new TestServices();
         var customerId = await services.Get<ICustomerRepository>().CreateAsync(new Customer { CustomerCode = "C1", Name = "Asha Rao", Mobile = "9000000001" });
-        await SaveEstimateAsync(services, customerId);
-        var vm = services.Get<SalesViewModel>();
-        await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
-
-        await vm.NewSaleCommand.ExecuteAsync(null);
-        vm.EstimateSearch = "EST";
-        await TestServices.WaitUntil(() => vm.HasEstimateSuggestions);
-        await vm.LoadFromEstimateCommand.ExecuteAsync(vm.EstimateSuggestions.Single());
+        var (_, vm) = await BillEstimateAsync(services, customerId);
         vm.PaymentReceived = 10000m;
         await vm.SaveSaleCommand.ExecuteAsync(null);
         vm.OpenPaymentDialog(vm.Sales.Single());
