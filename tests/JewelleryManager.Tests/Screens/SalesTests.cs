@@ -8,7 +8,8 @@ namespace JewelleryManager.Tests.Screens;
 
 public class SalesTests
 {
-    private static async Task<(Estimate, SalesViewModel)> BillEstimateAsync(TestServices services, long? customerId = null)
+    /// <param name="scannedBarcode">A tag scanned onto the new sale before the estimate is loaded.</param>
+    private static async Task<(Estimate, SalesViewModel)> BillEstimateAsync(TestServices services, long? customerId = null, string? scannedBarcode = null)
     {
         var repo = services.Get<IEstimateRepository>();
         var estimate = new Estimate
@@ -22,10 +23,20 @@ public class SalesTests
         var vm = services.Get<SalesViewModel>();
         await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
         await vm.NewSaleCommand.ExecuteAsync(null);
+        await ScanAsync(vm, scannedBarcode ?? "");
         vm.EstimateSearch = "EST";
         await TestServices.WaitUntil(() => vm.HasEstimateSuggestions);
         await vm.LoadFromEstimateCommand.ExecuteAsync(vm.EstimateSuggestions.Single());
         return (estimate, vm);
+    }
+
+    private static async Task ScanAsync(SalesViewModel vm, params string[] barcodes)
+    {
+        foreach (var barcode in barcodes)
+        {
+            vm.ScannedBarcode = barcode;
+            await vm.ScanBarcodeCommand.ExecuteAsync(null);
+        }
     }
 
     [Fact]
@@ -95,8 +106,7 @@ public class SalesTests
         await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
 
         await vm.NewSaleCommand.ExecuteAsync(null);
-        vm.ScannedBarcode = tag.Barcode;
-        await vm.ScanBarcodeCommand.ExecuteAsync(null);
+        await ScanAsync(vm, tag.Barcode);
         Assert.Equal(8m, Assert.Single(vm.Items).NetWeight);
         await vm.SaveSaleCommand.ExecuteAsync(null);
 
@@ -106,9 +116,31 @@ public class SalesTests
         Assert.Equal(8m, ledger.WeightOut);
 
         await vm.NewSaleCommand.ExecuteAsync(null);
-        vm.ScannedBarcode = tag.Barcode;
-        await vm.ScanBarcodeCommand.ExecuteAsync(null);
+        await ScanAsync(vm, tag.Barcode);
         Assert.Equal($"⚠️ Tag {tag.TagNumber} is already marked as SOLD.", vm.ScanStatusMessage);
         Assert.Equal(0m, Assert.Single(vm.Items).GrossWeight);
+    }
+
+    [Fact]
+    public async Task OnlyTagsStillOnTheInvoiceAreMarkedSold()
+    {
+        using var services = new TestServices();
+        var tags = services.Get<IProductTagRepository>();
+        var chain = new ProductTag { ItemType = "Chain", Purity = MetalPurity.Gold22K, GrossWeight = 8m, NetWeight = 8m };
+        var ring = new ProductTag { ItemType = "Ring", Purity = MetalPurity.Gold22K, GrossWeight = 4m, NetWeight = 4m };
+        await tags.CreateAsync(chain);
+        await tags.CreateAsync(ring);
+
+        var (_, vm) = await BillEstimateAsync(services, scannedBarcode: ring.Barcode);
+        await vm.SaveSaleCommand.ExecuteAsync(null);
+        Assert.Equal(ProductTagStatus.InStock, (await tags.GetByIdAsync(ring.Id))!.Status);
+
+        await vm.NewSaleCommand.ExecuteAsync(null);
+        await ScanAsync(vm, chain.Barcode, chain.Barcode, ring.Barcode);
+        Assert.Equal([8m, 4m], vm.Items.Select(i => i.GrossWeight));
+        vm.SelectedItem = vm.Items[1];
+        vm.RemoveItemCommand.Execute(null);
+        await vm.SaveSaleCommand.ExecuteAsync(null);
+        Assert.Equal((ProductTagStatus.Sold, ProductTagStatus.InStock), ((await tags.GetByIdAsync(chain.Id))!.Status, (await tags.GetByIdAsync(ring.Id))!.Status));
     }
 }

@@ -38,9 +38,9 @@ public partial class SalesViewModel : ObservableObject
     [ObservableProperty] private string _scanStatusMessage = string.Empty;
     [ObservableProperty] private bool _isScanSuccess;
     /// <summary>
-    /// Holds the ids of tags scanned onto the current invoice, in scan order.
+    /// Holds the id of the tag behind each line scanned onto the current invoice.
     /// </summary>
-    private readonly List<long> _scannedTagIds = new();
+    private readonly Dictionary<EstimateItemViewModel, long> _scannedTagIds = new();
 
     // List
     [ObservableProperty] private ObservableCollection<Sale> _sales = new();
@@ -87,6 +87,7 @@ public partial class SalesViewModel : ObservableObject
     [ObservableProperty] private bool _hasEstimateSuggestions;
 
     private decimal _defaultGstPercent = 3m;
+    private int _estimateSearchVersion;
 
     public IReadOnlyList<PaymentMode> PaymentModes { get; } = new[] 
     { 
@@ -259,6 +260,15 @@ public partial class SalesViewModel : ObservableObject
             return;
         }
 
+        // A tag stays unsold until the sale is saved, so a second scan of it is refused here.
+        if (_scannedTagIds.ContainsValue(tag.Id))
+        {
+            ScanStatusMessage = $"⚠️ Tag {tag.TagNumber} is already on this invoice.";
+            IsScanSuccess = false;
+            try { System.Media.SystemSounds.Exclamation.Play(); } catch { }
+            return;
+        }
+
         // Map Tag to EstimateItemViewModel
         var item = CreateItemViewModel();
         item.Metal = tag.Metal;
@@ -292,7 +302,7 @@ public partial class SalesViewModel : ObservableObject
         Items.Add(item);
         // Tag ids are kept apart from the lines and are marked sold only after the sale is saved,
         // so an abandoned invoice leaves its tags unchanged.
-        _scannedTagIds.Add(tag.Id);
+        _scannedTagIds.Add(item, tag.Id);
 
         RecalculateTotals();
 
@@ -322,6 +332,8 @@ public partial class SalesViewModel : ObservableObject
         if (SelectedItem is not null && Items.Count > 1)
         {
             SelectedItem.CalculationChanged -= RecalculateTotals;
+            // A removed scanned line takes its tag off the invoice too.
+            _scannedTagIds.Remove(SelectedItem);
             Items.Remove(SelectedItem);
             RecalculateTotals();
         }
@@ -373,6 +385,9 @@ public partial class SalesViewModel : ObservableObject
 
     private async Task SearchEstimatesAsync()
     {
+        // Each search takes a number, and one overtaken by a later search or by a chosen estimate
+        // shows nothing.
+        var version = ++_estimateSearchVersion;
         // Fewer than three characters clears the suggestions without querying the repository.
         if (string.IsNullOrWhiteSpace(EstimateSearch) || EstimateSearch.Length < 3)
         {
@@ -382,6 +397,7 @@ public partial class SalesViewModel : ObservableObject
         }
 
         var matches = await _estimateRepository.SearchAsync(EstimateSearch);
+        if (version != _estimateSearchVersion) return;
         // Only approved estimates can be converted
         EstimateSuggestions = new ObservableCollection<Estimate>(
             matches.Where(e => e.Status == TransactionStatus.Active));
@@ -403,12 +419,16 @@ public partial class SalesViewModel : ObservableObject
         GoldRate = estimate.GoldRate;
         SilverRate = estimate.SilverRate;
         EstimateSearch = estimate.EstimateNumber;
+        // Drops the search the line above starts, so the suggestions stay closed.
+        _estimateSearchVersion++;
         EstimateSuggestions.Clear();
         HasEstimateSuggestions = false;
 
         var estimateItems = await _estimateRepository.GetItemsAsync(estimate.Id);
 
         Items.Clear();
+        // The scanned lines go with the rest, so their tags are not marked sold with this sale.
+        _scannedTagIds.Clear();
         foreach (var item in estimateItems)
         {
             var viewModel = CreateItemViewModel();
@@ -440,9 +460,9 @@ public partial class SalesViewModel : ObservableObject
     [RelayCommand]
     private async Task SaveSaleAsync()
     {
-        // Blocks saving only when there are no lines and no total. A zero-value sale that still
-        // has lines is saved.
-        if (Items.Count == 0 && GrandTotal == 0m)
+        // Blocks saving only when every line is blank, as the form's starting line is, and there
+        // is no total. A zero-value sale with a filled-in line is saved.
+        if (Items.All(i => i.GrossWeight == 0 && string.IsNullOrWhiteSpace(i.Description)) && GrandTotal == 0m)
         {
             StatusMessage = "No items in this sale.";
             return;
@@ -539,7 +559,7 @@ public partial class SalesViewModel : ObservableObject
             }
 
             // Record barcode scanning as SOLD
-            foreach (var tagId in _scannedTagIds)
+            foreach (var tagId in _scannedTagIds.Values)
             {
                 // Each scanned tag is linked to this sale id when it is marked sold.
                 await _productTagRepository.MarkAsSoldAsync(tagId, saleId);
