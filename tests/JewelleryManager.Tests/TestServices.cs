@@ -3,6 +3,7 @@ using JewelleryManager.UI;
 using JewelleryManager.UI.Services;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
 
 namespace JewelleryManager.Tests;
 
@@ -17,19 +18,32 @@ public sealed class TestServices : IDisposable
 
     public ServiceProvider Provider { get; }
 
-    public TestServices()
+    /// <param name="replace">Runs after the program's registrations, to put a service in front of one.</param>
+    public TestServices(Action<IServiceCollection>? replace = null)
     {
         Directory.CreateDirectory(Folder);
         var services = new ServiceCollection();
         services.AddAppServices();
         services.AddSingleton<IDbConnectionFactory>(new SqliteConnectionFactory(Path.Combine(Folder, "test.db")));
         services.AddSingleton<IThemeService, TestThemeService>();
+        replace?.Invoke(services);
 
         Provider = services.BuildServiceProvider();
         Provider.GetRequiredService<DatabaseInitializer>().Initialize();
     }
 
     public T Get<T>() where T : notnull => Provider.GetRequiredService<T>();
+
+    /// <summary>
+    /// Registers TService so that the first call of the named method throws, as when the database
+    /// is locked; every other call reaches the program's TImplementation.
+    /// </summary>
+    public static Action<IServiceCollection> FailOnce<TService, TImplementation>(string method)
+        where TService : class where TImplementation : class, TService => services =>
+    {
+        services.AddSingleton<TImplementation>();
+        services.AddSingleton<TService>(p => FailOnceProxy<TService>.Wrap(p.GetRequiredService<TImplementation>(), method));
+    };
 
     /// <summary>Waits until the condition holds, for view models that load without being awaited.</summary>
     public static async Task WaitUntil(Func<bool> condition, int timeoutMs = 5000)
@@ -63,6 +77,27 @@ public sealed class TestServices : IDisposable
         catch (IOException)
         {
         }
+    }
+}
+
+public class FailOnceProxy<T> : DispatchProxy where T : class
+{
+    private T _inner = null!;
+    private string? _method;
+
+    public static T Wrap(T inner, string method)
+    {
+        var proxy = Create<T, FailOnceProxy<T>>();
+        var self = (FailOnceProxy<T>)(object)proxy;
+        (self._inner, self._method) = (inner, method);
+        return proxy;
+    }
+
+    protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
+    {
+        if (targetMethod!.Name != _method) return targetMethod.Invoke(_inner, args);
+        _method = null;
+        throw new InvalidOperationException("database is locked");
     }
 }
 

@@ -1,5 +1,6 @@
 using JewelleryManager.Domain.Enums;
 using JewelleryManager.Domain.Interfaces;
+using JewelleryManager.Infrastructure.Repositories;
 using JewelleryManager.UI.ViewModels.Masters;
 
 namespace JewelleryManager.Tests.Screens;
@@ -45,5 +46,19 @@ public class JewelleryTypesTests
 
         Assert.Equal("Item Type is required.", vm.StatusMessage);
         Assert.Equal(10, (await services.Get<IJewelleryItemRepository>().GetAllAsync(true)).Count());
+    }
+
+    [Fact]
+    public async Task ToggleThatIsNotSavedLeavesTheTypeAsStored()
+    {
+        using var services = new TestServices(TestServices.FailOnce<IJewelleryItemRepository, JewelleryItemRepository>(nameof(IJewelleryItemRepository.UpdateAsync)));
+        var vm = services.Get<JewelleryTypesViewModel>();
+        await TestServices.WaitUntil(() => vm.JewelleryItems.Count == 10);
+        vm.SelectedItem = vm.JewelleryItems[0];
+
+        await vm.ToggleActiveCommand.ExecuteAsync(null);
+
+        Assert.Equal((true, "Error: database is locked"), (vm.SelectedItem.IsActive, vm.StatusMessage));
+        Assert.Equal(10, (await services.Get<IJewelleryItemRepository>().GetAllAsync(false)).Count());
     }
 }

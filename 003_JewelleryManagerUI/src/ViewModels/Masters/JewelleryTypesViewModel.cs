@@ -221,9 +221,18 @@ public partial class JewelleryTypesViewModel : ObservableObject
         if (SelectedItem == null) return;
 
         // The flag is flipped on the bound entity in place, before the repository call, so the row
-        // shows the new state even while the update is still pending.
+        // shows the new state even while the update is still pending; a failed update flips it back.
         SelectedItem.IsActive = !SelectedItem.IsActive;
-        await _jewelleryItemRepository.UpdateAsync(SelectedItem);
+        try
+        {
+            await _jewelleryItemRepository.UpdateAsync(SelectedItem);
+        }
+        catch (Exception ex)
+        {
+            SelectedItem.IsActive = !SelectedItem.IsActive;
+            StatusMessage = $"Error: {ex.Message}";
+            return;
+        }
         StatusMessage = $"'{SelectedItem.ItemType}' {(SelectedItem.IsActive ? "activated" : "deactivated")}.";
         // Reloading replaces the whole collection with fresh entity instances, so the grid shows
         // what the repository returned rather than the edited objects.
