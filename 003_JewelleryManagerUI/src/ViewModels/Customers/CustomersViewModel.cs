@@ -67,6 +67,8 @@ namespace JewelleryManager.UI.ViewModels.Customers
         [ObservableProperty]
         private string _editCustomerCode = string.Empty;
 
+        private int _searchVersion;
+
         public CustomersViewModel(
             ICustomerRepository customerRepository,
             IStatementValidationService statementService,
@@ -108,6 +110,8 @@ namespace JewelleryManager.UI.ViewModels.Customers
 
         private async Task SearchCustomersAsync()
         {
+            // Each search takes a number, and one overtaken by a later search shows nothing.
+            var version = ++_searchVersion;
             // Blank or whitespace-only text falls back to the normal list, which respects
             // ShowInactive; the search path below ignores that flag.
             if (string.IsNullOrWhiteSpace(SearchText))
@@ -120,7 +124,7 @@ namespace JewelleryManager.UI.ViewModels.Customers
             try
             {
                 var customers = await _customerRepository.SearchAsync(SearchText);
-                Customers = new ObservableCollection<Customer>(customers);
+                if (version == _searchVersion) Customers = new ObservableCollection<Customer>(customers);
             }
             catch (Exception ex)
             {
@@ -138,8 +142,18 @@ namespace JewelleryManager.UI.ViewModels.Customers
             IsNewCustomer = true;
             IsEditing = true;
             // The code is fetched when the form opens, not when it is saved, so it is only a
-            // preview. It is passed unchanged into the created customer.
-            EditCustomerCode = await _customerRepository.GetNextCustomerCodeAsync();
+            // preview. It is passed unchanged into the created customer. If it cannot be fetched,
+            // the form closes again.
+            try
+            {
+                EditCustomerCode = await _customerRepository.GetNextCustomerCodeAsync();
+            }
+            catch (Exception ex)
+            {
+                IsEditing = false;
+                StatusMessage = $"Error: {ex.Message}";
+                return;
+            }
             EditName = string.Empty;
             EditMobile = string.Empty;
             EditAlternateMobile = string.Empty;
@@ -240,10 +254,18 @@ namespace JewelleryManager.UI.ViewModels.Customers
         {
             if (SelectedCustomer == null) return;
 
-            // Flipped locally first. A failed update leaves the flag already inverted and is not
-            // caught here.
+            // Flipped locally first; a failed update flips it back.
             SelectedCustomer.IsActive = !SelectedCustomer.IsActive;
-            await _customerRepository.UpdateAsync(SelectedCustomer);
+            try
+            {
+                await _customerRepository.UpdateAsync(SelectedCustomer);
+            }
+            catch (Exception ex)
+            {
+                SelectedCustomer.IsActive = !SelectedCustomer.IsActive;
+                StatusMessage = $"Error: {ex.Message}";
+                return;
+            }
 
             // Uses SelectedCustomer from before the reload, because the reload below replaces the
             // collection the selection came from.
@@ -301,16 +323,15 @@ namespace JewelleryManager.UI.ViewModels.Customers
 
         partial void OnSearchTextChanged(string value)
         {
-            // Every keystroke starts a new search without awaiting or cancelling the previous one,
-            // so whichever call finishes last decides the list shown.
+            // Every keystroke starts a new search without awaiting or cancelling the previous one;
+            // only the latest one started decides the list shown.
             SearchCustomersAsync();
         }
 
         partial void OnShowInactiveChanged(bool value)
         {
-            // Reloads with the new flag. The search text is not reapplied here, so toggling the
-            // filter replaces search results with the full list.
-            LoadCustomersAsync();
+            // Reloads with the new flag, through the search, so entered search text still applies.
+            SearchCustomersAsync();
         }
     }
 }
