@@ -1,5 +1,6 @@
 using JewelleryManager.Domain.Enums;
 using JewelleryManager.Domain.Interfaces;
+using JewelleryManager.Infrastructure.Repositories;
 using JewelleryManager.UI.ViewModels.OldMetal;
 
 namespace JewelleryManager.Tests.Screens;
@@ -36,5 +37,21 @@ public class OldMetalTests
 
         Assert.Equal("Gross weight is required.", vm.StatusMessage);
         Assert.Empty(await services.Get<IOldMetalPurchaseRepository>().GetByDateRangeAsync(DateTime.Today, DateTime.Today));
+    }
+
+    [Fact]
+    public async Task SavingAgainAfterTheStockWriteFailedAddsOnlyTheStock()
+    {
+        using var services = new TestServices(TestServices.FailOnce<IStockLedgerRepository, StockLedgerRepository>(nameof(IStockLedgerRepository.CreateAsync)));
+        var vm = services.Get<OldMetalViewModel>();
+
+        await vm.NewPurchaseCommand.ExecuteAsync(null);
+        vm.GrossWeight = 10m;
+        await vm.SavePurchaseCommand.ExecuteAsync(null);
+        Assert.Equal("Error: database is locked", vm.StatusMessage);
+        await vm.SavePurchaseCommand.ExecuteAsync(null);
+
+        var purchase = Assert.Single(await services.Get<IOldMetalPurchaseRepository>().GetByDateRangeAsync(DateTime.Today, DateTime.Today));
+        Assert.Equal(10m, Assert.Single(await services.Get<IStockLedgerRepository>().GetByReferenceAsync("OldMetalPurchase", purchase.Id)).WeightIn);
     }
 }

@@ -13,6 +13,11 @@ public partial class OldMetalViewModel : CustomerSearchViewModel
     private readonly IOldMetalPurchaseRepository _purchaseRepository;
     private readonly IMetalRateRepository _metalRateRepository;
     private readonly IStockLedgerRepository _stockLedgerRepository;
+    /// <summary>
+    /// The id of the purchase on the form once it is saved, so that saving again after a failed
+    /// stock write does not create it a second time.
+    /// </summary>
+    private long? _savedPurchaseId;
 
     /// <summary>
     /// IsListMode and IsEntryMode are always switched together so that exactly one is true.
@@ -85,10 +90,18 @@ public partial class OldMetalViewModel : CustomerSearchViewModel
 
     private async Task LoadRateForMetalAsync()
     {
-        // With no stored rate for this metal and purity, the rate becomes 0 and every value works
-        // out to zero.
-        var rate = await _metalRateRepository.GetLatestRateAsync(Metal, Purity);
-        MetalRate = rate?.RatePerGram ?? 0;
+        // With no stored rate for this metal and purity, or when the lookup fails, the rate becomes
+        // 0 and every value works out to zero.
+        try
+        {
+            var rate = await _metalRateRepository.GetLatestRateAsync(Metal, Purity);
+            MetalRate = rate?.RatePerGram ?? 0;
+        }
+        catch (Exception ex)
+        {
+            MetalRate = 0;
+            StatusMessage = $"Error: {ex.Message}";
+        }
     }
 
     private void Recalculate()
@@ -128,6 +141,7 @@ public partial class OldMetalViewModel : CustomerSearchViewModel
         IsListMode = false;
         IsEntryMode = true;
         PurchaseNumber = await _purchaseRepository.GetNextPurchaseNumberAsync();
+        _savedPurchaseId = null;
         PurchaseDate = DateTime.Today;
         CustomerId = null;
         CustomerName = string.Empty;
@@ -188,8 +202,8 @@ public partial class OldMetalViewModel : CustomerSearchViewModel
             };
             // The purchase is saved first because its id becomes the ledger's ReferenceId. If the
             // ledger write then throws, the purchase stays saved, the error shows in StatusMessage
-            // and the screen remains in entry mode.
-            var id = await _purchaseRepository.CreateAsync(purchase);
+            // and the screen remains in entry mode; saving again writes only the ledger.
+            var id = _savedPurchaseId ??= await _purchaseRepository.CreateAsync(purchase);
 
             // Record stock ledger — IN
             await _stockLedgerRepository.CreateAsync(new StockLedger
