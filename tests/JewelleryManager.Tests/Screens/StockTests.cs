@@ -69,7 +69,10 @@ public class StockTests
         var stock = await SeedAsync(services);
         var entry = stock.Validation.Entries.Single(e => e.Purity == MetalPurity.Gold22K);
         Assert.Equal(6.5m, entry.SystemWeight);
+        var changed = new List<string?>();
+        entry.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         entry.PhysicalWeight = 6.3m;
+        Assert.Contains(nameof(entry.Difference), changed);
         entry.Reason = "Weighing loss";
 
         await stock.Validation.SaveValidationCommand.ExecuteAsync(null);
