@@ -55,7 +55,9 @@ public class TagPrintConfig
         var showPurity = await settingsRepo.GetValueAsync("Tag_ShowPurity");
         if (showPurity != null) config.ShowPurity = !showPurity.Equals("false", StringComparison.OrdinalIgnoreCase);
 
-        // ShowStoneWeight is never read from the store and always stays true.
+        var showStoneWeight = await settingsRepo.GetValueAsync("Tag_ShowStoneWeight");
+        if (showStoneWeight != null) config.ShowStoneWeight = !showStoneWeight.Equals("false", StringComparison.OrdinalIgnoreCase);
+
         var showMakingWastage = await settingsRepo.GetValueAsync("Tag_ShowMakingWastage");
         if (showMakingWastage != null) config.ShowMakingWastage = !showMakingWastage.Equals("false", StringComparison.OrdinalIgnoreCase);
 

@@ -1,4 +1,6 @@
 using JewelleryManager.Domain.Enums;
+using JewelleryManager.Domain.Interfaces;
+using JewelleryManager.UI.Printing;
 using JewelleryManager.UI.ViewModels.Tags;
 
 namespace JewelleryManager.Tests.Screens;
@@ -133,5 +135,15 @@ public class ProductTagsTests
         Assert.StartsWith("Stone weight cannot exceed gross weight.", vm.StatusMessage);
         Assert.True(vm.IsEditing);
         Assert.Empty(vm.Tags);
+    }
+
+    [Fact]
+    public async Task TagPrintingLeavesOutStoneWeightWhenSetOff()
+    {
+        using var services = new TestServices();
+        var settings = services.Get<ISettingsRepository>();
+        await settings.SetValueAsync("Tag_ShowStoneWeight", "false", "TagPrinting");
+
+        Assert.False((await TagPrintConfig.LoadFromSettingsAsync(settings)).ShowStoneWeight);
     }
 }
