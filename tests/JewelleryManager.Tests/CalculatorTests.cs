@@ -1,5 +1,6 @@
 using JewelleryManager.Domain.Calculators;
 using JewelleryManager.Domain.Enums;
+using JewelleryManager.UI.Printing;
 
 namespace JewelleryManager.Tests;
 
@@ -64,5 +65,11 @@ public class CalculatorTests
         Assert.Throws<ArgumentException>(() => SchemeCalculator.CalculateGoldWeightForPayment(50000m, 0m));
         Assert.Equal(55000m, SchemeCalculator.CalculateTargetAmount(5000m, 11));
         Assert.Throws<ArgumentException>(() => SchemeCalculator.CalculateTargetAmount(5000m, 0));
+    }
+
+    [Fact]
+    public void AmountInWordsKeepsTheSignOfARefund()
+    {
+        Assert.Equal("Minus One Rupees and Twenty Five Paise Only", NumberToWords.ConvertToIndianCurrencyWords(-1.25m));
     }
 }

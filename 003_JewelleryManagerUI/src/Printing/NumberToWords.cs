@@ -18,20 +18,19 @@ public static class NumberToWords
     /// </summary>
     public static string ConvertToIndianCurrencyWords(decimal amount)
     {
-        // Only exact zero takes this path; an amount under one rupee such as 0.50 goes on and
-        // yields "Rupees and Fifty Paise Only" with no rupee word.
+        // Rounds to whole paise first with decimal banker's rounding, so 0.995 carries into one
+        // rupee rather than printing "One Hundred Paise".
+        amount = Math.Round(amount, 2);
         if (amount == 0) return "Zero Rupees Only";
+        // A negative amount, such as a refund, is the words of its size after "Minus".
+        if (amount < 0) return "Minus " + ConvertToIndianCurrencyWords(-amount);
 
-        // Floor rather than truncation, so for a negative amount such as -1.25 rupees becomes -2
-        // and the remainder 0.75 gives 75 paise.
         long rupees = (long)Math.Floor(amount);
-        // Rounds the fractional part to whole paise with decimal banker's rounding; 0.995 becomes
-        // 100 paise, which prints as "One Hundred Paise" and is not carried into the rupees.
         int paise = (int)Math.Round((amount - rupees) * 100);
 
         // Trim drops the trailing space left when a lower group is empty, e.g. 100000 gives "One
-        // Lakh " before trimming.
-        string words = ConvertNumberToWords(rupees).Trim();
+        // Lakh " before trimming. An amount under one rupee, such as 0.50, reads "Zero Rupees".
+        string words = rupees == 0 ? "Zero" : ConvertNumberToWords(rupees).Trim();
         words += " Rupees";
 
         if (paise > 0)
