@@ -101,13 +101,21 @@ public class PaymentRepository : IPaymentRepository
         int year = DateTime.Now.Year;
         string pattern = $"{prefix}-{year}-%";
         
-        // The next number is the count of existing matches plus one, so deleting a voucher or two
-        // callers running at once can yield a number already in use.
+        // The next number starts from the count of existing matches plus one, and steps over any
+        // number already in use, as one typed by hand or left above the count by a deleted voucher.
         int count = await connection.ExecuteScalarAsync<int>(
             "SELECT COUNT(*) FROM Payments WHERE VoucherNumber LIKE @Pattern;", 
             new { Pattern = pattern });
-            
-        return $"{prefix}-{year}-{(count + 1):D4}";
+
+        int next = count + 1;
+        while (await connection.ExecuteScalarAsync<int>(
+            "SELECT COUNT(*) FROM Payments WHERE VoucherNumber = @Number;",
+            new { Number = $"{prefix}-{year}-{next:D4}" }) > 0)
+        {
+            next++;
+        }
+
+        return $"{prefix}-{year}-{next:D4}";
     }
 
     public async Task<decimal> GetTotalCustomerPaymentsAsync(long customerId)

@@ -65,4 +65,15 @@ public class StatementTests
 
     private static Task<long> AddOldMetal(TestServices services, long? customerId, string number, DateTime date, decimal value, decimal adjusted) =>
         services.Get<IOldMetalPurchaseRepository>().CreateAsync(new OldMetalPurchase { PurchaseNumber = number, CustomerId = customerId, Date = date, Metal = Metal.Gold, Purity = MetalPurity.Gold22K, FinalValue = value, AdjustedAmount = adjusted });
+
+    [Fact]
+    public async Task NextVoucherNumberStepsOverOneTypedByHand()
+    {
+        using var services = new TestServices();
+        var payments = services.Get<IPaymentRepository>();
+        var year = DateTime.Now.Year;
+        await payments.CreateAsync(new Payment { TransactionRefType = "CustomerReceipt", VoucherNumber = $"REC-{year}-0002", Amount = 500m, PaymentDate = DateTime.Today });
+
+        Assert.Equal($"REC-{year}-0003", await payments.GetNextVoucherNumberAsync("REC"));
+    }
 }
