@@ -34,15 +34,24 @@ public class SqliteConnectionFactory : IDbConnectionFactory
     public IDbConnection CreateConnection()
     {
         var connection = new SqliteConnection(_connectionString);
-        connection.Open();
+        try
+        {
+            connection.Open();
 
-        // Enable foreign keys, WAL mode, and busy timeout
-        using var cmd = connection.CreateCommand();
-        // foreign_keys is a per-connection setting in SQLite and is off by default, so it has to
-        // be set on every connection opened here. WAL is stored in the database file once set, and
-        // busy_timeout of 10000 ms matches DefaultTimeout of 10 seconds.
-        cmd.CommandText = "PRAGMA journal_mode=WAL; PRAGMA foreign_keys=ON; PRAGMA busy_timeout=10000;";
-        cmd.ExecuteNonQuery();
+            // Enable foreign keys, WAL mode, and busy timeout
+            using var cmd = connection.CreateCommand();
+            // foreign_keys is a per-connection setting in SQLite and is off by default, so it has
+            // to be set on every connection opened here. WAL is stored in the database file once
+            // set, and busy_timeout of 10000 ms matches DefaultTimeout of 10 seconds.
+            cmd.CommandText = "PRAGMA journal_mode=WAL; PRAGMA foreign_keys=ON; PRAGMA busy_timeout=10000;";
+            cmd.ExecuteNonQuery();
+        }
+        catch
+        {
+            // The caller never receives a connection that failed here, so it is released here.
+            connection.Dispose();
+            throw;
+        }
 
         return connection;
     }

@@ -41,7 +41,8 @@ public class BackupService
         using var sourceConnection = new SqliteConnection($"Data Source={_connectionFactory.DatabasePath}");
         sourceConnection.Open();
 
-        using var destConnection = new SqliteConnection($"Data Source={destFile}");
+        // Unpooled, so the backup file is closed on dispose and can be pruned or moved.
+        using var destConnection = new SqliteConnection($"Data Source={destFile};Pooling=False");
         destConnection.Open();
 
         // The SQLite backup API copies a consistent snapshot page by page even while the source is
@@ -79,14 +80,14 @@ public class BackupService
         // the -wal file, and that file would be replayed over the restored pages.
         using var liveConnection = new SqliteConnection($"Data Source={_connectionFactory.DatabasePath}");
         liveConnection.Open();
-        using (var safetyConnection = new SqliteConnection($"Data Source={safetyBackup}"))
+        using (var safetyConnection = new SqliteConnection($"Data Source={safetyBackup};Pooling=False"))
         {
             safetyConnection.Open();
             liveConnection.BackupDatabase(safetyConnection);
         }
 
         // Restore from backup
-        using var backupConnection = new SqliteConnection($"Data Source={backupPath}");
+        using var backupConnection = new SqliteConnection($"Data Source={backupPath};Pooling=False");
         backupConnection.Open();
         backupConnection.BackupDatabase(liveConnection);
 
