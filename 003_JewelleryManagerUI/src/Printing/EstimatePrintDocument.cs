@@ -297,8 +297,8 @@ public static class EstimatePrintDocument
             notesPara.Inlines.Add(new LineBreak());
         }
 
-        // The section appears when either a bank name or a UPI id is set. UPI is printed only on
-        // the IFSC line, so it shows only when an IFSC is also set.
+        // The section appears when either a bank name or a UPI id is set. UPI is printed on the
+        // IFSC line, or on its own line when no IFSC is set.
         if (config.ShowBankDetails && (!string.IsNullOrWhiteSpace(config.BankName) || !string.IsNullOrWhiteSpace(config.BankUpi)))
         {
             notesPara.Inlines.Add(new LineBreak());
@@ -310,6 +310,10 @@ public static class EstimatePrintDocument
             if (!string.IsNullOrWhiteSpace(config.BankIfsc))
             {
                 notesPara.Inlines.Add(new Run($"IFSC: {config.BankIfsc}  •  UPI: {config.BankUpi}\n") { FontSize = 9.5 });
+            }
+            else if (!string.IsNullOrWhiteSpace(config.BankUpi))
+            {
+                notesPara.Inlines.Add(new Run($"UPI: {config.BankUpi}\n") { FontSize = 9.5 });
             }
         }
 
@@ -677,6 +681,10 @@ public static class EstimatePrintDocument
             {
                 notesPara.Inlines.Add(new Run($"IFSC: {config.BankIfsc}  •  UPI: {config.BankUpi}\n") { FontSize = 9.5 });
             }
+            else if (!string.IsNullOrWhiteSpace(config.BankUpi))
+            {
+                notesPara.Inlines.Add(new Run($"UPI: {config.BankUpi}\n") { FontSize = 9.5 });
+            }
         }
 
         if (!string.IsNullOrWhiteSpace(sale.Notes))
@@ -813,10 +821,16 @@ public static class EstimatePrintDocument
         // gets 202.
         double fixedWidth = snoWidth + grossWidth + netWidth + rateWidth + wastWidth + mcWidth + gstWidth + totalWidth;
         double flexibleWidth = printableWidth - fixedWidth;
-        // The description column never drops below 90. For Thermal80mm with all optional columns
-        // on, the fixed width is 282 against a printable width of 276, so the clamp applies and
-        // the columns add up to 372.
-        if (flexibleWidth < 90) flexibleWidth = 90;
+        // The description column never drops below 90. Where that would take the table past the
+        // printable width, as on Thermal80mm (276, against a fixed width of 188 to 282), every
+        // fixed column shrinks in proportion so the columns add up to the printable width.
+        if (flexibleWidth < 90)
+        {
+            double scale = (printableWidth - 90) / fixedWidth;
+            snoWidth *= scale; grossWidth *= scale; netWidth *= scale; rateWidth *= scale;
+            wastWidth *= scale; mcWidth *= scale; gstWidth *= scale; totalWidth *= scale;
+            flexibleWidth = 90;
+        }
 
         // Columns are added in the same order, and under the same ShowWastage, ShowMakingCharges
         // and ShowGstColumn flags, as the header and data cells in both builders. Adding, removing
