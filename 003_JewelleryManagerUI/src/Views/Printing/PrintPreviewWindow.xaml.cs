@@ -82,11 +82,16 @@ namespace JewelleryManager.UI.Views.Printing
                     _document.PageHeight = printDlg.PrintableAreaHeight;
 
                     var paginator = ((System.Windows.Documents.IDocumentPaginatorSource)_document).DocumentPaginator;
-                    printDlg.PrintDocument(paginator, _documentTitle);
-
-                    // Restore original document size
-                    _document.PageWidth = origWidth;
-                    _document.PageHeight = origHeight;
+                    try
+                    {
+                        printDlg.PrintDocument(paginator, _documentTitle);
+                    }
+                    finally
+                    {
+                        // Restore original document size, also when printing fails
+                        _document.PageWidth = origWidth;
+                        _document.PageHeight = origHeight;
+                    }
 
                     MessageBox.Show("Document sent to printer successfully.", "Print Completed", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
