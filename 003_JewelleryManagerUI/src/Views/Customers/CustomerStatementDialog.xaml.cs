@@ -35,6 +35,8 @@ public partial class CustomerStatementDialog : Window
     /// early events from each starting a load before both dates are set.
     /// </summary>
     private bool _isInitialized;
+    /// <summary>Counts the loads started, so that only the latest one shows its statement.</summary>
+    private int _loadVersion;
 
     public CustomerStatementDialog(
         long customerId,
@@ -65,7 +67,7 @@ public partial class CustomerStatementDialog : Window
 
     /// <summary>
     /// Loads and shows the statement for the picked range. Several calls can overlap, because each
-    /// date change starts one; whichever finishes last sets what is shown.
+    /// date change starts one; only the latest one started sets what is shown.
     /// </summary>
     private async Task LoadStatementAsync()
     {
@@ -77,8 +79,10 @@ public partial class CustomerStatementDialog : Window
             DateTime fromDate = DpFromDate.SelectedDate ?? DateTime.Today.AddDays(-30);
             DateTime toDate = DpToDate.SelectedDate ?? DateTime.Today;
 
+            int version = ++_loadVersion;
             CustomerStatement statement = await _statementService
                 .GenerateCustomerStatementAsync(_customerId, fromDate, toDate);
+            if (version != _loadVersion) return;
 
             _currentStatement = statement;
 
@@ -137,8 +141,8 @@ public partial class CustomerStatementDialog : Window
     }
 
     /// <summary>
-    /// Both pickers share this handler. A quick filter sets two dates, so it raises two loads, and
-    /// the first one uses a half-updated range.
+    /// Both pickers share this handler. A quick filter sets two dates, so it raises two loads; the
+    /// first one uses a half-updated range and is overtaken by the second.
     /// </summary>
     private void OnDateRangeChanged(object sender, SelectionChangedEventArgs e)
     {

@@ -23,6 +23,9 @@ public partial class RecordPaymentDialog : System.Windows.Window
 
     public Payment? CreatedPayment { get; private set; }
 
+    /// <summary>Counts the customer selections, so that only the latest one shows its due.</summary>
+    private int _dueVersion;
+
     public RecordPaymentDialog(
         ICustomerRepository customerRepository,
         IPaymentRepository paymentRepository,
@@ -96,6 +99,7 @@ public partial class RecordPaymentDialog : System.Windows.Window
 
     private async void OnCustomerSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+        int version = ++_dueVersion;
         if (CmbCustomers.SelectedItem is not Customer selected)
         {
             PnlCustomerDue.Visibility = Visibility.Collapsed;
@@ -107,6 +111,7 @@ public partial class RecordPaymentDialog : System.Windows.Window
             // The due shown is the closing balance of a statement covering the last five years up
             // to today; any failure just hides the panel.
             var storedOb = await _statementService.GenerateCustomerStatementAsync(selected.Id, DateTime.Today.AddYears(-5), DateTime.Today);
+            if (version != _dueVersion) return;
             PnlCustomerDue.Visibility = Visibility.Visible;
             TxtCustomerDue.Text = $"₹{storedOb.ClosingBalance:N2}";
             // A positive closing balance, meaning money is owed, shows in orange-red; zero or a
@@ -117,7 +122,7 @@ public partial class RecordPaymentDialog : System.Windows.Window
         }
         catch
         {
-            PnlCustomerDue.Visibility = Visibility.Collapsed;
+            if (version == _dueVersion) PnlCustomerDue.Visibility = Visibility.Collapsed;
         }
     }
 
@@ -145,6 +150,9 @@ public partial class RecordPaymentDialog : System.Windows.Window
             return false;
         }
 
+        // Both save buttons stay off while the payment is saved, so a second click cannot record it
+        // twice; a failed save turns them back on.
+        BtnSave.IsEnabled = BtnSaveAndPrint.IsEnabled = false;
         string voucherNo = TxtVoucherNumber.Text;
         if (string.IsNullOrWhiteSpace(voucherNo))
         {
@@ -176,6 +184,7 @@ public partial class RecordPaymentDialog : System.Windows.Window
         {
             Serilog.Log.Error(ex, "Failed to save payment record");
             ShowError("Failed to save payment: " + ex.Message);
+            BtnSave.IsEnabled = BtnSaveAndPrint.IsEnabled = true;
             return false;
         }
     }

@@ -113,6 +113,7 @@ public partial class ProductImportDialog : Window
             .Where(r => r.IsValid)
             .Select(r => r.Tag)
             .ToList();
+        bool tagsSaved = false;
 
         try
         {
@@ -121,6 +122,7 @@ public partial class ProductImportDialog : Window
 
             // 1. Insert the valid tags in one batch
             int importedCount = await _productTagRepository.CreateBatchAsync(validTags);
+            tagsSaved = true;
 
             // 2. If user checked "Update Stock", add opening stock ledger entries
             if (ChkUpdateStock.IsChecked == true)
@@ -146,7 +148,7 @@ public partial class ProductImportDialog : Window
                     };
 
                     // Each entry is written separately after the tag batch; if one fails, the tags
-                    // and earlier entries are already saved, and retrying re-inserts the tags.
+                    // and earlier entries are already saved, so import is not offered again.
                     await _stockLedgerRepository.CreateAsync(ledger);
                 }
             }
@@ -178,8 +180,9 @@ public partial class ProductImportDialog : Window
         catch (Exception ex)
         {
             MessageBox.Show($"Failed to import products: {ex.Message}", "Import Error", MessageBoxButton.OK, MessageBoxImage.Error);
-            // Re-enabled so the user can retry after an error.
-            BtnExecuteImport.IsEnabled = true;
+            // Re-enabled so the user can retry an error, unless the tags are already saved and a
+            // retry would insert them twice.
+            BtnExecuteImport.IsEnabled = !tagsSaved;
         }
     }
 
