@@ -197,6 +197,7 @@ public partial class EstimatesViewModel : ObservableObject
     private decimal _grandTotal;
 
     private decimal _defaultGstPercent = 3.0m;
+    private int _customerSearchVersion;
 
     // ─── Constructor ──────────────────────────────────────────────────────────
     public EstimatesViewModel(
@@ -242,13 +243,16 @@ public partial class EstimatesViewModel : ObservableObject
     // ─── Customer Search (DB-backed autocomplete) ─────────────────────────────
     partial void OnCustomerSearchChanged(string value)
     {
-        // Each change starts its own search, which isn't awaited. Whichever search finishes last
+        // Each change starts its own search, which isn't awaited. Only the latest search started
         // sets the suggestions.
         _ = SearchCustomersAsync();
     }
 
     private async Task SearchCustomersAsync()
     {
+        // Each search takes a number, and one overtaken by a later search or by a chosen customer
+        // shows nothing.
+        var version = ++_customerSearchVersion;
         // Input of fewer than 2 characters, or only whitespace, clears the suggestions without
         // querying.
         if (string.IsNullOrWhiteSpace(CustomerSearch) || CustomerSearch.Length < 2)
@@ -259,6 +263,7 @@ public partial class EstimatesViewModel : ObservableObject
         }
 
         var results = await _customerRepository.SearchAsync(CustomerSearch);
+        if (version != _customerSearchVersion) return;
         CustomerSuggestions = new ObservableCollection<Customer>(results);
         HasCustomerSuggestions = CustomerSuggestions.Count > 0;
     }
@@ -269,8 +274,10 @@ public partial class EstimatesViewModel : ObservableObject
         if (customer is null) return;
         CustomerId = customer.Id;
         CustomerName = customer.Name;
-        // Setting CustomerSearch also starts a search for the chosen name.
+        // Setting CustomerSearch also starts a search for the chosen name, which the next line
+        // drops so the suggestions stay closed.
         CustomerSearch = customer.Name;
+        _customerSearchVersion++;
         CustomerSuggestions.Clear();
         HasCustomerSuggestions = false;
     }
@@ -529,7 +536,10 @@ public partial class EstimatesViewModel : ObservableObject
                 StatusMessage = $"Estimate {EstimateNumber} saved.";
             }
 
+            // BackToList clears the status, so the saved message is put back after it.
+            var savedMessage = StatusMessage;
             BackToList();
+            StatusMessage = savedMessage;
             await LoadEstimatesAsync();
         }
         catch (Exception ex)
