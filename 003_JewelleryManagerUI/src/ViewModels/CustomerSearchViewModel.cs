@@ -19,6 +19,9 @@ public abstract partial class CustomerSearchViewModel : ObservableObject
     [ObservableProperty] private string _customerSearch = string.Empty;
     [ObservableProperty] private ObservableCollection<Customer> _customerSuggestions = [];
 
+    /// <summary>Counts the lookups, so that one overtaken by a later one or by a pick shows nothing.</summary>
+    private int _searchVersion;
+
     protected CustomerSearchViewModel(ICustomerRepository customerRepository)
     {
         _customerRepository = customerRepository;
@@ -32,12 +35,14 @@ public abstract partial class CustomerSearchViewModel : ObservableObject
 
     private async Task SearchCustomersAsync()
     {
+        var version = ++_searchVersion;
         if (string.IsNullOrWhiteSpace(CustomerSearch) || CustomerSearch.Length < 2)
         {
             CustomerSuggestions.Clear();
             return;
         }
         var results = await _customerRepository.SearchAsync(CustomerSearch);
+        if (version != _searchVersion) return;
         CustomerSuggestions = new ObservableCollection<Customer>(results);
     }
 
@@ -48,6 +53,8 @@ public abstract partial class CustomerSearchViewModel : ObservableObject
         CustomerId = customer.Id;
         CustomerName = customer.Name;
         CustomerSearch = customer.Name;
+        // Drops the lookup the line above starts, so the suggestions stay cleared.
+        _searchVersion++;
         CustomerSuggestions.Clear();
     }
 }
