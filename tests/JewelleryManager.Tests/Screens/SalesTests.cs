@@ -23,7 +23,7 @@ public class SalesTests
         var vm = services.Get<SalesViewModel>();
         await TestServices.WaitUntil(() => vm.JewelleryTypes.Count > 0);
         await vm.NewSaleCommand.ExecuteAsync(null);
-        await ScanAsync(vm, scannedBarcode ?? "");
+        if (scannedBarcode is not null) await ScanAsync(vm, scannedBarcode);
         vm.EstimateSearch = "EST";
         await TestServices.WaitUntil(() => vm.HasEstimateSuggestions);
         await vm.LoadFromEstimateCommand.ExecuteAsync(vm.EstimateSuggestions.Single());
