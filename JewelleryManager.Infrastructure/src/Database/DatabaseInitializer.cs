@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Dapper;
 using Serilog;
+using JewelleryManager.Domain.Enums;
 using JewelleryManager.Infrastructure.Database;
 
 namespace JewelleryManager.Infrastructure.Database;
@@ -117,16 +118,16 @@ public class DatabaseInitializer
                 // Standard Ornaments with (Metal: 1 = Gold, 2 = Silver) and Purity
                 var standardItems = new[]
                 {
-                    ("Ring", 1, 101),
-                    ("Chain", 1, 101),
-                    ("Necklace", 1, 101),
-                    ("Bangle", 1, 101),
-                    ("Bracelet", 1, 101),
-                    ("Earrings", 1, 101),
-                    ("Pendant", 1, 101),
-                    ("Anklet", 2, 201),
-                    ("Nose Ring", 1, 101),
-                    ("Other", 1, 101)
+                    ("Ring", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Chain", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Necklace", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Bangle", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Bracelet", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Earrings", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Pendant", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Anklet", (int)Metal.Silver, (int)MetalPurity.Silver925),
+                    ("Nose Ring", (int)Metal.Gold, (int)MetalPurity.Gold22K),
+                    ("Other", (int)Metal.Gold, (int)MetalPurity.Gold22K)
                 };
 
                 foreach (var (itemType, metal, purity) in standardItems)
@@ -149,18 +150,18 @@ public class DatabaseInitializer
             {
                 var initialRates = new[]
                 {
-                    (Metal: 1, Purity: 100, Rate: 8650.00m),
-                    (Metal: 1, Purity: 101, Rate: 7930.00m),
-                    (Metal: 1, Purity: 102, Rate: 7210.00m),
-                    (Metal: 1, Purity: 103, Rate: 6490.00m),
-                    (Metal: 2, Purity: 200, Rate: 105.00m),
-                    (Metal: 2, Purity: 201, Rate: 97.00m)
+                    (Metal: (int)Metal.Gold, Purity: (int)MetalPurity.Gold24K, Rate: 8650.00m),
+                    (Metal: (int)Metal.Gold, Purity: (int)MetalPurity.Gold22K, Rate: 7930.00m),
+                    (Metal: (int)Metal.Gold, Purity: (int)MetalPurity.Gold20K, Rate: 7210.00m),
+                    (Metal: (int)Metal.Gold, Purity: (int)MetalPurity.Gold18K, Rate: 6490.00m),
+                    (Metal: (int)Metal.Silver, Purity: (int)MetalPurity.Silver999, Rate: 105.00m),
+                    (Metal: (int)Metal.Silver, Purity: (int)MetalPurity.Silver925, Rate: 97.00m)
                 };
 
                 // The date is stored as text in yyyy-MM-dd form, for example 2025-03-07, using the
                 // local machine date, so string ordering matches date ordering.
                 var today = DateTime.Today.ToString("yyyy-MM-dd");
-                foreach (var (Metal, Purity, Rate) in initialRates)
+                foreach (var (metal, purity, rate) in initialRates)
                 {
                     // All six rows share today's date, so with a uniqueness rule on date, metal
                     // and purity, REPLACE would let a repeated row take the place of an earlier
@@ -168,7 +169,7 @@ public class DatabaseInitializer
                     connection.Execute(
                         @"INSERT OR REPLACE INTO MetalRates (Date, Metal, Purity, RatePerGram, Notes)
                           VALUES (@Date, @Metal, @Purity, @RatePerGram, 'Initial Standard Rate');",
-                        new { Date = today, Metal, Purity, RatePerGram = Rate },
+                        new { Date = today, Metal = metal, Purity = purity, RatePerGram = rate },
                         transaction: transaction);
                 }
             }

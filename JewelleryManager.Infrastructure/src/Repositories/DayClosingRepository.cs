@@ -76,9 +76,9 @@ public class DayClosingRepository : IDayClosingRepository
     public async Task<bool> IsDayClosedAsync(DateTime date)
     {
         using var connection = _connectionFactory.CreateConnection();
-        var count = await connection.ExecuteScalarAsync<int>(
+        var isClosed = await connection.ExecuteScalarAsync<int>(
             "SELECT COALESCE(IsClosed, 0) FROM DayClosings WHERE BusinessDate = @Date;",
             new { Date = date.ToString("yyyy-MM-dd") });
-        return count == 1;
+        return isClosed == 1;
     }
 }

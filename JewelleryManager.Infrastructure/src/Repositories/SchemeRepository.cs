@@ -1,5 +1,6 @@
 using Dapper;
 using JewelleryManager.Domain.Entities;
+using JewelleryManager.Domain.Enums;
 using JewelleryManager.Domain.Interfaces;
 using JewelleryManager.Infrastructure.Database;
 using JewelleryManager.Infrastructure.Services;
@@ -16,7 +17,7 @@ public class SchemeRepository : ISchemeRepository
     /// Status 1 is what the active-scheme and instalment-count queries treat as active; the
     /// maturing query also uses 1 and 2 directly in its SQL.
     /// </summary>
-    private const int ActiveStatus = 1;
+    private const int ActiveStatus = (int)SchemeStatus.Active;
 
     private readonly IDbConnectionFactory _connectionFactory;
     private readonly DocumentNumberService _documentNumberService;

@@ -51,8 +51,8 @@ public class DocumentNumberService
         if (numMatch.Success)
         {
             var numDigits = 4;
-            if (numMatch.Groups[1].Success && int.TryParse(numMatch.Groups[1].Value, out int nd) && nd > 0)
-                numDigits = nd;
+            if (numMatch.Groups[1].Success && int.TryParse(numMatch.Groups[1].Value, out int parsedDigits) && parsedDigits > 0)
+                numDigits = parsedDigits;
 
             // Only the first {NUM} token is replaced by the padded sequence. Any later {NUM}
             // tokens are left in the output as written.
@@ -115,9 +115,9 @@ public class DocumentNumberService
         if (match.Success)
         {
             // A width that is missing, zero, or not parseable falls back to 4 digits.
-            if (match.Groups[1].Success && int.TryParse(match.Groups[1].Value, out int nd) && nd > 0)
+            if (match.Groups[1].Success && int.TryParse(match.Groups[1].Value, out int parsedDigits) && parsedDigits > 0)
             {
-                numDigits = nd;
+                numDigits = parsedDigits;
             }
 
             prefix = basePattern.Substring(0, match.Index);
