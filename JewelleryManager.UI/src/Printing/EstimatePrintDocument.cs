@@ -174,19 +174,19 @@ public static class EstimatePrintDocument
         custPara.Inlines.Add(new Bold(new Run("Date: ")) { Foreground = Brushes.DarkSlateGray });
         custPara.Inlines.Add(new Run($"{estimate.Date:dd MMM yyyy}"));
 
-        var taxPara = new Paragraph
+        var estimateDetailsPara = new Paragraph
         {
             TextAlignment = TextAlignment.Right,
             Margin = new Thickness(6, 4, 6, 4),
             LineHeight = isThermal ? 13 : 16
         };
-        taxPara.Inlines.Add(new Bold(new Run("Estimate No: ")) { Foreground = Brushes.DarkSlateGray });
-        taxPara.Inlines.Add(new Bold(new Run(estimate.EstimateNumber)));
+        estimateDetailsPara.Inlines.Add(new Bold(new Run("Estimate No: ")) { Foreground = Brushes.DarkSlateGray });
+        estimateDetailsPara.Inlines.Add(new Bold(new Run(estimate.EstimateNumber)));
         if (config.ShowMetalRates)
         {
-            taxPara.Inlines.Add(new LineBreak());
+            estimateDetailsPara.Inlines.Add(new LineBreak());
             // N0 rounds the rates to whole rupees, for example 6543.6 prints as "6,544".
-            taxPara.Inlines.Add(new Run($"Gold (22K): ₹{estimate.GoldRate:N0} | Silver: ₹{estimate.SilverRate:N0}") 
+            estimateDetailsPara.Inlines.Add(new Run($"Gold (22K): ₹{estimate.GoldRate:N0} | Silver: ₹{estimate.SilverRate:N0}") 
             { 
                 Foreground = Brushes.DimGray, 
                 FontSize = isThermal ? 7 : 9 
@@ -202,7 +202,7 @@ public static class EstimatePrintDocument
 
         // This cell has no left border because the first cell's right border already forms the
         // divider, so the line is not drawn twice.
-        infoRow.Cells.Add(new TableCell(taxPara)
+        infoRow.Cells.Add(new TableCell(estimateDetailsPara)
         {
             BorderBrush = BorderColor,
             BorderThickness = new Thickness(0, 1, 1, 1),
@@ -399,7 +399,7 @@ public static class EstimatePrintDocument
             var signGroup = new TableRowGroup();
             var signRow = new TableRow();
             
-            var entryCellCons = new Paragraph(new Run("Customer Signature"))
+            var customerSignPara = new Paragraph(new Run("Customer Signature"))
             {
                 TextAlignment = TextAlignment.Left,
                 FontSize = 9.5,
@@ -407,15 +407,15 @@ public static class EstimatePrintDocument
             };
 
             // The blank lines leave room above the signatory line for a hand signature.
-            var entryCellAuth = new Paragraph(new Run("For " + shopName + "\n\n\nAuthorized Signatory"))
+            var signatoryPara = new Paragraph(new Run("For " + shopName + "\n\n\nAuthorized Signatory"))
             {
                 TextAlignment = TextAlignment.Center,
                 FontSize = 9.5,
                 Foreground = Brushes.Gray
             };
 
-            signRow.Cells.Add(new TableCell(entryCellCons));
-            signRow.Cells.Add(new TableCell(entryCellAuth));
+            signRow.Cells.Add(new TableCell(customerSignPara));
+            signRow.Cells.Add(new TableCell(signatoryPara));
             signGroup.Rows.Add(signRow);
             signTable.RowGroups.Add(signGroup);
             document.Blocks.Add(signTable);
@@ -762,22 +762,22 @@ public static class EstimatePrintDocument
             var signGroup = new TableRowGroup();
             var signRow = new TableRow();
             
-            var entryCellCons = new Paragraph(new Run("Customer Signature"))
+            var customerSignPara = new Paragraph(new Run("Customer Signature"))
             {
                 TextAlignment = TextAlignment.Left,
                 FontSize = 9.5,
                 Foreground = Brushes.Gray
             };
 
-            var entryCellAuth = new Paragraph(new Run("For " + shopName + "\n\n\nAuthorized Signatory"))
+            var signatoryPara = new Paragraph(new Run("For " + shopName + "\n\n\nAuthorized Signatory"))
             {
                 TextAlignment = TextAlignment.Center,
                 FontSize = 9.5,
                 Foreground = Brushes.Gray
             };
 
-            signRow.Cells.Add(new TableCell(entryCellCons));
-            signRow.Cells.Add(new TableCell(entryCellAuth));
+            signRow.Cells.Add(new TableCell(customerSignPara));
+            signRow.Cells.Add(new TableCell(signatoryPara));
             signGroup.Rows.Add(signRow);
             signTable.RowGroups.Add(signGroup);
             document.Blocks.Add(signTable);

@@ -90,62 +90,62 @@ public static class StatementPrintDocument
         var infoGroup = new TableRowGroup();
         var infoRow = new TableRow();
 
-        var leftParaCells = new Paragraph()
+        var customerPara = new Paragraph()
         {
             FontSize = 10.5
         };
-        leftParaCells.Inlines.Add(new Bold(new Run("Customer: ")));
-        leftParaCells.Inlines.Add(new Run($"{statement.Customer.Name} ({statement.Customer.CustomerCode})"));
-        infoRow.Cells.Add(new TableCell(leftParaCells));
+        customerPara.Inlines.Add(new Bold(new Run("Customer: ")));
+        customerPara.Inlines.Add(new Run($"{statement.Customer.Name} ({statement.Customer.CustomerCode})"));
+        infoRow.Cells.Add(new TableCell(customerPara));
 
-        var rightParaCells = new Paragraph()
+        var periodPara = new Paragraph()
         {
             FontSize = 10.5,
             TextAlignment = TextAlignment.Right
         };
-        rightParaCells.Inlines.Add(new Bold(new Run("Statement Period: ")));
-        rightParaCells.Inlines.Add(new Run($"{statement.FromDate:dd/MM/yyyy} to {statement.ToDate:dd/MM/yyyy}"));
-        infoRow.Cells.Add(new TableCell(rightParaCells));
+        periodPara.Inlines.Add(new Bold(new Run("Statement Period: ")));
+        periodPara.Inlines.Add(new Run($"{statement.FromDate:dd/MM/yyyy} to {statement.ToDate:dd/MM/yyyy}"));
+        infoRow.Cells.Add(new TableCell(periodPara));
 
         infoGroup.Rows.Add(infoRow);
 
-        var row2 = new TableRow();
-        var leftPara2 = new Paragraph()
+        var mobileRow = new TableRow();
+        var mobilePara = new Paragraph()
         {
             FontSize = 10
         };
-        leftPara2.Inlines.Add(new Bold(new Run("Mobile: ")));
-        leftPara2.Inlines.Add(new Run(statement.Customer.Mobile));
-        row2.Cells.Add(new TableCell(leftPara2));
+        mobilePara.Inlines.Add(new Bold(new Run("Mobile: ")));
+        mobilePara.Inlines.Add(new Run(statement.Customer.Mobile));
+        mobileRow.Cells.Add(new TableCell(mobilePara));
 
-        var rightPara2 = new Paragraph()
+        var generatedOnPara = new Paragraph()
         {
             FontSize = 10,
             TextAlignment = TextAlignment.Right
         };
-        rightPara2.Inlines.Add(new Bold(new Run("Generated On: ")));
+        generatedOnPara.Inlines.Add(new Bold(new Run("Generated On: ")));
         // The generation time uses the local clock on a 12-hour format with AM/PM, taken when the
         // document is built, not when it is printed.
-        rightPara2.Inlines.Add(new Run(DateTime.Now.ToString("dd/MM/yyyy hh:mm tt")));
-        row2.Cells.Add(new TableCell(rightPara2));
+        generatedOnPara.Inlines.Add(new Run(DateTime.Now.ToString("dd/MM/yyyy hh:mm tt")));
+        mobileRow.Cells.Add(new TableCell(generatedOnPara));
 
-        infoGroup.Rows.Add(row2);
+        infoGroup.Rows.Add(mobileRow);
 
         // The address row is added only when the customer has a non-blank address.
         if (!string.IsNullOrWhiteSpace(statement.Customer.Address))
         {
-            var row3 = new TableRow();
-            var leftPara3 = new Paragraph()
+            var addressRow = new TableRow();
+            var customerAddressPara = new Paragraph()
             {
                 FontSize = 9.5
             };
-            leftPara3.Inlines.Add(new Bold(new Run("Address: ")));
-            leftPara3.Inlines.Add(new Run(statement.Customer.Address));
-            row3.Cells.Add(new TableCell(leftPara3));
+            customerAddressPara.Inlines.Add(new Bold(new Run("Address: ")));
+            customerAddressPara.Inlines.Add(new Run(statement.Customer.Address));
+            addressRow.Cells.Add(new TableCell(customerAddressPara));
             // The blank second cell keeps the address row at two cells, matching the two-column
             // table.
-            row3.Cells.Add(new TableCell(new Paragraph(new Run("")))); // empty cell
-            infoGroup.Rows.Add(row3);
+            addressRow.Cells.Add(new TableCell(new Paragraph(new Run("")))); // empty cell
+            infoGroup.Rows.Add(addressRow);
         }
 
         infoTable.RowGroups.Add(infoGroup);

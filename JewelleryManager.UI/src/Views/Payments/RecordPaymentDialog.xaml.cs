@@ -110,13 +110,13 @@ public partial class RecordPaymentDialog : System.Windows.Window
         {
             // The due shown is the closing balance of a statement covering the last five years up
             // to today; any failure just hides the panel.
-            var storedOb = await _statementService.GenerateCustomerStatementAsync(selected.Id, DateTime.Today.AddYears(-5), DateTime.Today);
+            var statement = await _statementService.GenerateCustomerStatementAsync(selected.Id, DateTime.Today.AddYears(-5), DateTime.Today);
             if (version != _dueVersion) return;
             PnlCustomerDue.Visibility = Visibility.Visible;
-            TxtCustomerDue.Text = $"₹{storedOb.ClosingBalance:N2}";
+            TxtCustomerDue.Text = $"₹{statement.ClosingBalance:N2}";
             // A positive closing balance, meaning money is owed, shows in orange-red; zero or a
             // credit shows in green.
-            TxtCustomerDue.Foreground = storedOb.ClosingBalance > 0 
+            TxtCustomerDue.Foreground = statement.ClosingBalance > 0 
                 ? System.Windows.Media.Brushes.OrangeRed 
                 : System.Windows.Media.Brushes.LightGreen;
         }
