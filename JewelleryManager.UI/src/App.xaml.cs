@@ -37,7 +37,7 @@ public partial class App : System.Windows.Application
         ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
         // 1. Bootstrap Serilog rolling file logger
-        var logsDir = System.IO.Path.Combine(
+        var logFilePath = System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "JewelleryManager", "Logs", "log-.txt");
 
@@ -46,7 +46,7 @@ public partial class App : System.Windows.Application
         Log.Logger = new LoggerConfiguration()
             .MinimumLevel.Information()
             .WriteTo.File(
-                logsDir,
+                logFilePath,
                 rollingInterval: Serilog.RollingInterval.Day,
                 retainedFileCountLimit: 30,
                 outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}")

@@ -47,78 +47,78 @@ namespace JewelleryManager.UI.Services
             _paletteHelper.SetTheme(theme);
 
             // 3. Update Custom App Brushes
-            var app_res = System.Windows.Application.Current.Resources;
+            var appResources = System.Windows.Application.Current.Resources;
             
             // Application resources belong to the UI thread; call ApplyTheme from that thread.
             if (isDark)
             {
-                SetBrush(app_res, "App.Brush.WindowBackground", "#0F172A");      // Slate 900
-                SetBrush(app_res, "App.Brush.CardBackground", "#1E293B");        // Slate 800
-                SetBrush(app_res, "App.Brush.CardBorder", "#334155");            // Slate 700
-                SetBrush(app_res, "App.Brush.HeaderBackground", "#1E293B");      // Slate 800
-                SetBrush(app_res, "App.Brush.NavBackground", "#0F172A");         // Slate 900
-                SetBrush(app_res, "App.Brush.TextPrimary", "#F8FAFC");           // Slate 50
-                SetBrush(app_res, "App.Brush.TextSecondary", "#94A3B8");         // Slate 400
+                SetBrush(appResources, "App.Brush.WindowBackground", "#0F172A");      // Slate 900
+                SetBrush(appResources, "App.Brush.CardBackground", "#1E293B");        // Slate 800
+                SetBrush(appResources, "App.Brush.CardBorder", "#334155");            // Slate 700
+                SetBrush(appResources, "App.Brush.HeaderBackground", "#1E293B");      // Slate 800
+                SetBrush(appResources, "App.Brush.NavBackground", "#0F172A");         // Slate 900
+                SetBrush(appResources, "App.Brush.TextPrimary", "#F8FAFC");           // Slate 50
+                SetBrush(appResources, "App.Brush.TextSecondary", "#94A3B8");         // Slate 400
                 // The surface keys the views and dialogs read.
-                SetBrush(app_res, "App.Brush.Canvas", "#0F172A");                // Slate 900
-                SetBrush(app_res, "App.Brush.Surface", "#1E293B");               // Slate 800
-                SetBrush(app_res, "App.Brush.SurfaceAlt", "#273449");
-                SetBrush(app_res, "App.Brush.Border", "#334155");                // Slate 700
-                SetBrush(app_res, "App.Brush.TextMuted", "#64748B");             // Slate 500
+                SetBrush(appResources, "App.Brush.Canvas", "#0F172A");                // Slate 900
+                SetBrush(appResources, "App.Brush.Surface", "#1E293B");               // Slate 800
+                SetBrush(appResources, "App.Brush.SurfaceAlt", "#273449");
+                SetBrush(appResources, "App.Brush.Border", "#334155");                // Slate 700
+                SetBrush(appResources, "App.Brush.TextMuted", "#64748B");             // Slate 500
 
                 // Gold rate card dark
-                SetBrush(app_res, "App.Brush.RateCardGold.Background", "#1C1917"); // Stone 900
-                SetBrush(app_res, "App.Brush.RateCardGold.Border", "#F59E0B");     // Amber 500
-                SetBrush(app_res, "App.Brush.RateCardGold.Text", "#FDE68A");       // Amber 200
+                SetBrush(appResources, "App.Brush.RateCardGold.Background", "#1C1917"); // Stone 900
+                SetBrush(appResources, "App.Brush.RateCardGold.Border", "#F59E0B");     // Amber 500
+                SetBrush(appResources, "App.Brush.RateCardGold.Text", "#FDE68A");       // Amber 200
 
                 // Silver rate card dark
-                SetBrush(app_res, "App.Brush.RateCardSilver.Background", "#0F172A"); // Slate 900
-                SetBrush(app_res, "App.Brush.RateCardSilver.Border", "#94A3B8");     // Slate 400
-                SetBrush(app_res, "App.Brush.RateCardSilver.Text", "#E0F2FE");       // Sky 100
+                SetBrush(appResources, "App.Brush.RateCardSilver.Background", "#0F172A"); // Slate 900
+                SetBrush(appResources, "App.Brush.RateCardSilver.Border", "#94A3B8");     // Slate 400
+                SetBrush(appResources, "App.Brush.RateCardSilver.Text", "#E0F2FE");       // Sky 100
 
                 // Dashboard Alert cards dark
-                SetBrush(app_res, "App.Brush.AlertCard.Background", "#1E293B");      // Slate 800
-                SetBrush(app_res, "App.Brush.AlertCard.Border", "#475569");          // Slate 600
+                SetBrush(appResources, "App.Brush.AlertCard.Background", "#1E293B");      // Slate 800
+                SetBrush(appResources, "App.Brush.AlertCard.Border", "#475569");          // Slate 600
 
                 // DataGrid alternating row
-                SetBrush(app_res, "App.Brush.GridAltRow", "#1E293B");                // Slate 800
+                SetBrush(appResources, "App.Brush.GridAltRow", "#1E293B");                // Slate 800
             }
             else
             {
-                SetBrush(app_res, "App.Brush.WindowBackground", "#F1F5F9");      // Slate 100
-                SetBrush(app_res, "App.Brush.CardBackground", "#FFFFFF");        // White
-                SetBrush(app_res, "App.Brush.CardBorder", "#E2E8F0");            // Slate 200
-                SetBrush(app_res, "App.Brush.HeaderBackground", "#FFFFFF");      // White
+                SetBrush(appResources, "App.Brush.WindowBackground", "#F1F5F9");      // Slate 100
+                SetBrush(appResources, "App.Brush.CardBackground", "#FFFFFF");        // White
+                SetBrush(appResources, "App.Brush.CardBorder", "#E2E8F0");            // Slate 200
+                SetBrush(appResources, "App.Brush.HeaderBackground", "#FFFFFF");      // White
                 // The navigation bar stays Slate 900 in both modes, so nav text styles must suit a
                 // dark background either way.
-                SetBrush(app_res, "App.Brush.NavBackground", "#0F172A");         // Slate 900
-                SetBrush(app_res, "App.Brush.TextPrimary", "#0F172A");           // Slate 900
-                SetBrush(app_res, "App.Brush.TextSecondary", "#64748B");         // Slate 500
+                SetBrush(appResources, "App.Brush.NavBackground", "#0F172A");         // Slate 900
+                SetBrush(appResources, "App.Brush.TextPrimary", "#0F172A");           // Slate 900
+                SetBrush(appResources, "App.Brush.TextSecondary", "#64748B");         // Slate 500
                 // The surface keys the views and dialogs read.
-                SetBrush(app_res, "App.Brush.Canvas", "#F1F5F9");                // Slate 100
-                SetBrush(app_res, "App.Brush.Surface", "#FFFFFF");               // White
-                SetBrush(app_res, "App.Brush.SurfaceAlt", "#F8FAFC");            // Slate 50
-                SetBrush(app_res, "App.Brush.Border", "#E2E8F0");                // Slate 200
-                SetBrush(app_res, "App.Brush.TextMuted", "#94A3B8");             // Slate 400
+                SetBrush(appResources, "App.Brush.Canvas", "#F1F5F9");                // Slate 100
+                SetBrush(appResources, "App.Brush.Surface", "#FFFFFF");               // White
+                SetBrush(appResources, "App.Brush.SurfaceAlt", "#F8FAFC");            // Slate 50
+                SetBrush(appResources, "App.Brush.Border", "#E2E8F0");                // Slate 200
+                SetBrush(appResources, "App.Brush.TextMuted", "#94A3B8");             // Slate 400
 
                 // Gold rate card light
-                SetBrush(app_res, "App.Brush.RateCardGold.Background", "#FFFBEB"); // Amber 50
+                SetBrush(appResources, "App.Brush.RateCardGold.Background", "#FFFBEB"); // Amber 50
                 // The gold and silver borders match the dark values, keeping the metal cues the
                 // same across modes.
-                SetBrush(app_res, "App.Brush.RateCardGold.Border", "#F59E0B");     // Amber 500
-                SetBrush(app_res, "App.Brush.RateCardGold.Text", "#92400E");       // Amber 800
+                SetBrush(appResources, "App.Brush.RateCardGold.Border", "#F59E0B");     // Amber 500
+                SetBrush(appResources, "App.Brush.RateCardGold.Text", "#92400E");       // Amber 800
 
                 // Silver rate card light
-                SetBrush(app_res, "App.Brush.RateCardSilver.Background", "#F8FAFC"); // Slate 50
-                SetBrush(app_res, "App.Brush.RateCardSilver.Border", "#94A3B8");     // Slate 400
-                SetBrush(app_res, "App.Brush.RateCardSilver.Text", "#1E293B");       // Slate 800
+                SetBrush(appResources, "App.Brush.RateCardSilver.Background", "#F8FAFC"); // Slate 50
+                SetBrush(appResources, "App.Brush.RateCardSilver.Border", "#94A3B8");     // Slate 400
+                SetBrush(appResources, "App.Brush.RateCardSilver.Text", "#1E293B");       // Slate 800
 
                 // Dashboard Alert cards light
-                SetBrush(app_res, "App.Brush.AlertCard.Background", "#FFFFFF");      // White
-                SetBrush(app_res, "App.Brush.AlertCard.Border", "#E2E8F0");          // Slate 200
+                SetBrush(appResources, "App.Brush.AlertCard.Background", "#FFFFFF");      // White
+                SetBrush(appResources, "App.Brush.AlertCard.Border", "#E2E8F0");          // Slate 200
 
                 // DataGrid alternating row
-                SetBrush(app_res, "App.Brush.GridAltRow", "#F8FAFC");                // Slate 50
+                SetBrush(appResources, "App.Brush.GridAltRow", "#F8FAFC");                // Slate 50
             }
 
             // Raised only after every brush is replaced, so handlers already see the new look.

@@ -175,7 +175,7 @@ public partial class DashboardViewModel : ObservableObject
 
                 // Each lookup is awaited in turn, one at a time; array positions 0–5 must stay in
                 // this order because the assignments below read them by index.
-                var goldRates = new[]
+                var latestRates = new[]
                 {
                     await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold24K),
                     await _metalRateRepository.GetLatestRateAsync(Metal.Gold, MetalPurity.Gold22K),
@@ -187,19 +187,19 @@ public partial class DashboardViewModel : ObservableObject
 
                 // A purity with no recorded rate keeps whatever value the field already held,
                 // which is zero on first load or the previous value after a refresh.
-                if (goldRates[0] != null) Gold24KRate = goldRates[0]!.RatePerGram;
-                if (goldRates[1] != null) Gold22KRate = goldRates[1]!.RatePerGram;
-                if (goldRates[2] != null) Gold20KRate = goldRates[2]!.RatePerGram;
-                if (goldRates[3] != null) Gold18KRate = goldRates[3]!.RatePerGram;
-                if (goldRates[4] != null) Silver999Rate = goldRates[4]!.RatePerGram;
-                if (goldRates[5] != null) Silver925Rate = goldRates[5]!.RatePerGram;
+                if (latestRates[0] != null) Gold24KRate = latestRates[0]!.RatePerGram;
+                if (latestRates[1] != null) Gold22KRate = latestRates[1]!.RatePerGram;
+                if (latestRates[2] != null) Gold20KRate = latestRates[2]!.RatePerGram;
+                if (latestRates[3] != null) Gold18KRate = latestRates[3]!.RatePerGram;
+                if (latestRates[4] != null) Silver999Rate = latestRates[4]!.RatePerGram;
+                if (latestRates[5] != null) Silver925Rate = latestRates[5]!.RatePerGram;
 
                 // The date shown comes from 22K first, then 24K, then 999 silver; 20K, 18K and 925
                 // are never consulted, so if only those have rates the text reads "No rates
                 // recorded yet" even though some rate fields are filled.
-                var latestDate = goldRates[1]?.Date ??
-                                 goldRates[0]?.Date ??
-                                 goldRates[4]?.Date;
+                var latestDate = latestRates[1]?.Date ??
+                                 latestRates[0]?.Date ??
+                                 latestRates[4]?.Date;
 
                 RateDate = latestDate != null
                     ? $"{latestDate.Value:dd MMM yyyy} (Latest Available)"
@@ -218,7 +218,7 @@ public partial class DashboardViewModel : ObservableObject
                 .GetDueInstallmentCountAsync();
 
             // ── Load Stock Summary ─────────────────────
-            var goldPuritys = new[]
+            var goldPurities = new[]
             {
                 MetalPurity.Gold24K,
                 MetalPurity.Gold22K,
@@ -229,7 +229,7 @@ public partial class DashboardViewModel : ObservableObject
             // Gold stock is the plain sum over the four gold purities, with no fineness weighting;
             // for example 100 g of 22K plus 50 g of 18K shows 150.
             decimal totalGoldStock = 0;
-            foreach (var purity in goldPuritys)
+            foreach (var purity in goldPurities)
             {
                 var stock = await _stockLedgerRepository
                     .GetCurrentStockAsync(Metal.Gold, purity);
@@ -237,7 +237,7 @@ public partial class DashboardViewModel : ObservableObject
             }
             GoldStock = totalGoldStock;
 
-            var silverPuritys = new[]
+            var silverPurities = new[]
             {
                 MetalPurity.Silver999,
                 MetalPurity.Silver925
@@ -245,7 +245,7 @@ public partial class DashboardViewModel : ObservableObject
 
             // Silver is summed the same way across 999 and 925.
             decimal totalSilverStock = 0;
-            foreach (var purity in silverPuritys)
+            foreach (var purity in silverPurities)
             {
                 var stock = await _stockLedgerRepository
                     .GetCurrentStockAsync(Metal.Silver, purity);

@@ -40,7 +40,7 @@ public partial class EstimateItemViewModel : ObservableObject
     /// <summary>
     /// The default of 3% applies to every new line until it is changed.
     /// </summary>
-    [ObservableProperty] private decimal _gstPercent = 3.0m;
+    [ObservableProperty] private decimal _gstPercent = GstCalculator.DefaultGstPercent;
     [ObservableProperty] private decimal _gstAmount;
     [ObservableProperty] private decimal _finalAmount;
 
@@ -69,20 +69,20 @@ public partial class EstimateItemViewModel : ObservableObject
         // stale rather than reset to zero.
         try
         {
-            var c = Domain.Calculators.EstimateCalculator.CalculateItem(
+            var calc = Domain.Calculators.EstimateCalculator.CalculateItem(
                 GrossWeight, StoneWeight,
                 MetalRate, WastagePercent,
                 MakingChargeMethod, MakingChargeValue,
                 StoneCharge, OtherCharge, Discount, GstPercent);
 
-            NetWeight = c.NetWeight;
-            MetalValue = c.MetalValue;
-            WastageWeight = c.WastageWeight;
-            WastageValue = c.WastageValue;
-            MakingChargeAmount = c.MakingChargeAmount;
-            SubTotal = c.SubTotal;
-            GstAmount = c.GstAmount;
-            FinalAmount = c.FinalAmount;
+            NetWeight = calc.NetWeight;
+            MetalValue = calc.MetalValue;
+            WastageWeight = calc.WastageWeight;
+            WastageValue = calc.WastageValue;
+            MakingChargeAmount = calc.MakingChargeAmount;
+            SubTotal = calc.SubTotal;
+            GstAmount = calc.GstAmount;
+            FinalAmount = calc.FinalAmount;
         }
         catch { /* bad input must not crash binding */ }
 
@@ -92,7 +92,7 @@ public partial class EstimateItemViewModel : ObservableObject
     }
 
     /// <summary>Sets the metal rate</summary>
-    public void SetRateWithoutRecalculate(decimal rate) => MetalRate = rate;
+    public void SetMetalRate(decimal rate) => MetalRate = rate;
 
     // -------- MVVM hooks ---------------------------------------------------
 

@@ -71,9 +71,9 @@ public partial class EstimatesViewModel : ObservableObject
         item.GrossWeight = tag.GrossWeight;
         item.StoneWeight = tag.StoneWeight;
         item.Purity = tag.Purity;
-        // The rate is set without recalculating. The single Recalculate below then computes the
-        // item once all its fields are in place.
-        item.SetRateWithoutRecalculate(GetRateForMetalPurity(tag.Metal, tag.Purity));
+        // Setting the rate recalculates the item, as each field below does; the Recalculate at
+        // the end computes it again once all its fields are in place.
+        item.SetMetalRate(GetRateForMetalPurity(tag.Metal, tag.Purity));
         item.WastagePercent = tag.WastagePercent;
         item.MakingChargeMethod = tag.MakingChargeMethod;
         item.MakingChargeValue = tag.MakingChargeValue;
@@ -196,7 +196,7 @@ public partial class EstimatesViewModel : ObservableObject
     [ObservableProperty]
     private decimal _grandTotal;
 
-    private decimal _defaultGstPercent = 3.0m;
+    private decimal _defaultGstPercent = Domain.Calculators.GstCalculator.DefaultGstPercent;
     private int _customerSearchVersion;
 
     // ─── Constructor ──────────────────────────────────────────────────────────
@@ -378,7 +378,7 @@ public partial class EstimatesViewModel : ObservableObject
             vm.Purity = item.Purity;
             // Each item keeps its stored rate rather than one derived from the restored base
             // rates.
-            vm.SetRateWithoutRecalculate(item.MetalRate);
+            vm.SetMetalRate(item.MetalRate);
             vm.WastagePercent = item.WastagePercent;
             vm.MakingChargeMethod = item.MakingChargeMethod;
             vm.MakingChargeValue = item.MakingChargeValue;
@@ -400,7 +400,7 @@ public partial class EstimatesViewModel : ObservableObject
         item.SortOrder = Items.Count + 1;
         item.GstPercent = _defaultGstPercent;
         // Auto-fill rate with the base gold rate
-        item.SetRateWithoutRecalculate(GoldRate);
+        item.SetMetalRate(GoldRate);
         Items.Add(item);
     }
 
@@ -473,7 +473,7 @@ public partial class EstimatesViewModel : ObservableObject
         IsLoading = true;
         try
         {
-            // Saving always sets Completed, for updates as well as new estimates.
+            // Saving always sets Active, for updates as well as new estimates.
             var estimate = new Estimate
             {
                 EstimateNumber = EstimateNumber,
@@ -570,7 +570,7 @@ public partial class EstimatesViewModel : ObservableObject
     [RelayCommand]
     private async Task CancelEstimateAsync()
     {
-        // Only completed estimates can be cancelled.
+        // Only active estimates can be cancelled.
         if (SelectedEstimate is null || SelectedEstimate.Status != TransactionStatus.Active) return;
 
         // UpdateAsync takes an item list, so the existing items are reloaded and saved back

@@ -176,7 +176,7 @@ public partial class OldMetalViewModel : CustomerSearchViewModel
         try
         {
             // Blank text fields are stored as null. The full final value is recorded as paid and
-            // the purchase is marked Completed.
+            // the purchase is marked Active.
             var purchase = new OldMetalPurchase
             {
                 PurchaseNumber = PurchaseNumber,

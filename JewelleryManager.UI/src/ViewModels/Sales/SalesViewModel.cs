@@ -12,7 +12,6 @@ namespace JewelleryManager.UI.ViewModels.Sales;
 
 /// <summary>
 /// ViewModel for the Sales Billing module.
-/// Invoice printing and payment editing/balance updates wired.
 /// </summary>
 public partial class SalesViewModel : ObservableObject
 {
@@ -279,10 +278,10 @@ public partial class SalesViewModel : ObservableObject
         item.GrossWeight = tag.GrossWeight;
         item.StoneWeight = tag.StoneWeight;
         item.Purity = tag.Purity;
-        // Sets the rate without triggering a recalculation, so the lines below can fill in before
-        // the single Recalculate call. The rate comes from the current header rates scaled for the
-        // tag's purity.
-        item.SetRateWithoutRecalculate(GetRateForMetalPurity(tag.Metal, tag.Purity));
+        // The rate comes from the current header rates scaled for the tag's purity. Setting it
+        // recalculates the item, as each field below does; the Recalculate at the end computes it
+        // again once all its fields are in place.
+        item.SetMetalRate(GetRateForMetalPurity(tag.Metal, tag.Purity));
         item.WastagePercent = tag.WastagePercent;
         item.MakingChargeMethod = tag.MakingChargeMethod;
         item.MakingChargeValue = tag.MakingChargeValue;
@@ -321,7 +320,7 @@ public partial class SalesViewModel : ObservableObject
         item.GstPercent = _defaultGstPercent;
         // A new manual line starts at GoldRate whatever its metal or purity, until the user
         // changes it.
-        item.SetRateWithoutRecalculate(GoldRate);
+        item.SetMetalRate(GoldRate);
         Items.Add(item);
     }
 
@@ -398,7 +397,7 @@ public partial class SalesViewModel : ObservableObject
 
         var matches = await _estimateRepository.SearchAsync(EstimateSearch);
         if (version != _estimateSearchVersion) return;
-        // Only approved estimates can be converted
+        // Only active estimates can be converted
         EstimateSuggestions = new ObservableCollection<Estimate>(
             matches.Where(e => e.Status == TransactionStatus.Active));
         HasEstimateSuggestions = EstimateSuggestions.Count > 0;
@@ -440,7 +439,7 @@ public partial class SalesViewModel : ObservableObject
             viewModel.Purity = item.Purity;
             // Each line keeps the rate stored on the estimate rather than one derived from the
             // header rates.
-            viewModel.SetRateWithoutRecalculate(item.MetalRate);
+            viewModel.SetMetalRate(item.MetalRate);
             viewModel.WastagePercent = item.WastagePercent;
             viewModel.MakingChargeMethod = item.MakingChargeMethod;
             viewModel.MakingChargeValue = item.MakingChargeValue;
@@ -569,7 +568,7 @@ public partial class SalesViewModel : ObservableObject
             if (EstimateId.HasValue)
             {
                 // The estimate is re-read with its items because UpdateAsync takes both. Once its
-                // status is Converted, the approved-only search no longer offers it.
+                // status is Converted, the active-only search no longer offers it.
                 var est = await _estimateRepository.GetByIdAsync(EstimateId.Value);
                 if (est is not null)
                 {

@@ -83,7 +83,7 @@ namespace JewelleryManager.UI.ViewModels.Stock
         /// </summary>
         public async Task LoadAsync(IEnumerable<StockSummaryItem> stock)
         {
-            var entries = new ObservableCollection<ValidationEntry>(stock.Select(item => new ValidationEntry
+            Entries = new ObservableCollection<ValidationEntry>(stock.Select(item => new ValidationEntry
             {
                 Metal = item.Metal,
                 Purity = item.Purity,
@@ -91,7 +91,6 @@ namespace JewelleryManager.UI.ViewModels.Stock
                 SystemWeight = item.CurrentWeight,
                 PhysicalWeight = item.CurrentWeight,
             }));
-            Entries = entries;
             IsValidationCompleted = await _stockValidationRepository.IsValidationCompletedAsync(DateTime.Today);
             IsDayClosed = await _dayClosingRepository.IsDayClosedAsync(DateTime.Today);
         }

@@ -47,7 +47,7 @@ public partial class ProductTagItemViewModel : ObservableObject
     public DateTime CreatedDate => Tag.CreatedDate;
 
     /// <summary>
-    /// Any status other than Available, Sold or Reserved falls through to grey, so a newly added
+    /// Any status other than InStock, Sold or Reserved falls through to grey, so a newly added
     /// status still gets a badge.
     /// </summary>
     public string StatusBadgeColor => Status switch
